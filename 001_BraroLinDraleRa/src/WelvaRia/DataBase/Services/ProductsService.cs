@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities;
+
+namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
+{
+    public static class ProductsService
+    {
+        public static List<Product> GetProducts(out string serviceError)
+        {
+            var result = new List<Product>();
+            try
+            {
+                var dataContext = new CsmDatabaseContext();
+
+                result = dataContext.Products.ToList();
+                serviceError = "Success";
+                return result;
+            }
+            catch (Exception e)
+            {
+                serviceError = e.Message;
+                return result;
+            }
+        }
+        
+        /// <summary>
+        /// Returns null both when no product has this GTIN and on failure; check serviceError to
+        /// tell them apart.
+        /// </summary>
+        public static  Product GetProductByGtin(string gtin, out string serviceError)
+        {
+            
+            try
+            {
+                var dataContext = new CsmDatabaseContext();
+
+                var result =dataContext.Products.Where(ps=>ps.Gtin == gtin).FirstOrDefault();
+                serviceError = "Success";
+                return result;
+            }
+            catch (Exception e)
+            {
+                serviceError = e.Message;
+                return null;
+            }
+        }
+
+
+        /// <summary>
+        /// Every product is loaded and deleted in one SaveChanges, so either all rows go or, on
+        /// failure, none do.
+        /// </summary>
+        public static bool ClearProducts(out string serviceError)
+        {
+            var result = true;
+            try
+            {
+                var dataContext = new CsmDatabaseContext();
+                foreach (var product in dataContext.Products)
+                {
+                    dataContext.Products.Remove(product);
+                }
+                dataContext.SaveChanges();
+                serviceError = "Success";
+                return result;
+            }
+            catch (Exception e)
+            {
+                serviceError = e.Message;
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,284 @@
+using log4net;
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+
+namespace BraroLin.DraleRa.NetworkConnector.Cryptography
+{
+    /// <summary>
+    /// Сертификат
+    /// </summary>
+    public class Certificate
+    {
+        public string FullName { get; set; }
+        public string Thumbprint { get; set; }
+    }
+
+    /// <summary>
+    /// Криптопровайдер
+    /// </summary>
+    public class CryptoProvider
+    {
+        public string Name { get; set; }
+
+        public string ImagePath { get; set; }
+    }
+    /// <summary>
+    /// ЭЦП
+    /// </summary>
+    public static class Cryptography
+    {
+        private static readonly ILog _log = Logging.GetLogger(typeof(Cryptography));
+
+        /// <summary>
+        /// Вернуть список криптопровайдеров
+        /// </summary>
+        /// <returns></returns>
+        public static List<CryptoProvider> GetCryptoProviders()
+        {
+            List<CryptoProvider> result = new List<CryptoProvider>();
+
+            // Список криптопровайдеров есть в реестре
+            RegistryKey defaultProviders = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Cryptography\Defaults\Provider");
+            foreach (string subKey in defaultProviders.GetSubKeyNames())
+            {
+                // Ключ записи криптопровайдера начинается на "Crypto-Pro GOST ..."
+                // Название провайдера должно обязательно иметь "GOST"
+                if (!subKey.Contains(@"GOST"))
+                    continue;
+
+                RegistryKey providerKey = defaultProviders.OpenSubKey(subKey);
+                if (providerKey == null)
+                    continue;
+
+                // Путь к csptest.exe берем из значения "Image Path" ключа записи криптопровайдера
+                string provImagePath = Convert.ToString(providerKey.GetValue("Image Path"));
+                if (string.IsNullOrEmpty(provImagePath))
+                    continue;
+
+                // Название провайдера берем из последной части ключа
+                string provName = subKey;
+
+                // Исключаем неверные и двойные записи
+                if (result.Any(x => x.ImagePath == provImagePath))
+                    continue;
+
+                result.Add(new CryptoProvider { Name = provName, ImagePath = provImagePath });
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Записать список криптопровайдеров в файл
+        /// </summary>
+        /// <param name="filePath">Путь к файлу</param>
+        public static void GetCryptoProvidersToFile(string filePath)
+        {
+            List<CryptoProvider> providerList = GetCryptoProviders();
+            File.WriteAllLines(filePath, providerList.Select(x => string.Format("{0}\t{1}", x.Name, x.ImagePath)), Encoding.UTF8);
+        }
+
+        /// <summary>
+        /// Вернуть список сертификатов
+        /// </summary>
+        /// <returns></returns>
+        public static List<Certificate> GetCertificates()
+        {
+            List<Certificate> certList = new List<Certificate>();
+
+            X509Store store = new X509Store(StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadOnly);
+
+            foreach (X509Certificate2 cert in store.Certificates)
+            {
+                string subject = cert.Subject;
+                string thumbPrint = cert.Thumbprint;
+
+                // Исключаем сертификаты с одним названием или thumbprint
+                if (certList.Any(x => x.FullName == subject))
+                    continue;
+                if (certList.Any(x => x.Thumbprint == thumbPrint))
+                    continue;
+                // Не действуют - прропускаем
+                if (cert.NotAfter <= DateTime.Now || cert.NotBefore >= DateTime.Now)
+                    continue;
+
+                certList.Add(new Certificate { FullName = subject, Thumbprint = thumbPrint });
+            }
+
+            store.Close();
+
+            return certList;
+        }
+
+        /// <summary>
+        /// Записать список сертификатов в файл
+        /// </summary>
+        /// <param name="filePath">Путь к файлу</param>
+        public static void GetCertificatesToFile(string filePath)
+        {
+            List<Certificate> certList = GetCertificates();
+            File.WriteAllLines(filePath, certList.Select(x => string.Format("{0}\t{1}", x.FullName, x.Thumbprint)), Encoding.UTF8);
+        }
+
+        /// <summary>
+        /// Подписать данные УКЭП
+        /// </summary>
+        /// <param name="cryptoProvider">Криптопровайдер</param>
+        /// <param name="certificate">Сертификат</param>
+        /// <param name="certificatePin">ПИН сертификата</param>
+        /// <param name="input">Данные для подписи в формате base-64</param>
+        /// <param name="detached">Отсоединить подписанные данные?</param>
+        public static string SignString(CryptoProvider cryptoProvider, Certificate certificate, string certificatePin, string input, bool detached = false)
+        {
+            if (cryptoProvider == null || certificate == null)
+            {
+                _log.Debug("Криптопровайдер или сертификат не передан в метод.");
+                return null;
+            }
+            // Signing is supported only through a provider whose registry name contains
+            // "Crypto-Pro", because the arguments are csptest-specific.
+            if (!cryptoProvider.Name.Contains("Crypto-Pro"))
+            {
+                _log.Debug("Криптопровайдер не Крипто ПРО! Возвращаем null.");
+                return null;
+            }
+            // Both temp files are created empty by GetTempFileName and are not deleted afterwards.
+            string tempFileIn = System.IO.Path.GetTempFileName();
+            string tempFileOut = System.IO.Path.GetTempFileName();
+            File.WriteAllText(tempFileIn, input);
+
+            // Embedded quotes are backslash-escaped to keep the PIN as a single argument. A null
+            // PIN becomes an empty password.
+            string passwordArgument = string.Format("-password \"{0}\" ", certificatePin?.Replace("\"", "\\\""));
+
+            Process cryptoProprocess = new Process();
+            cryptoProprocess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            cryptoProprocess.StartInfo.CreateNoWindow = true;
+            cryptoProprocess.StartInfo.UseShellExecute = false;
+            cryptoProprocess.StartInfo.RedirectStandardError = true;
+            cryptoProprocess.StartInfo.RedirectStandardOutput = true;
+            // Вызываем csptest.exe, лежащий рядом с provImagePath
+            cryptoProprocess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(cryptoProvider.ImagePath), "csptest.exe");
+            // "{0}" and "{4}" carry their own trailing space, so they can be empty without leaving
+            // double spaces.
+            cryptoProprocess.StartInfo.Arguments = string.Format("-sfsign -sign {0}-in \"{1}\" -out \"{2}\"" +
+                " -my \"{3}\" {4}-base64 -add",
+                detached ? "-detached " : string.Empty,
+                tempFileIn,
+                tempFileOut,
+                certificate.Thumbprint.Replace("\"", "\\\""),
+                passwordArgument
+                );
+            cryptoProprocess.EnableRaisingEvents = true;
+
+            // The password argument is masked before logging. The Replace works because the same
+            // string was inserted into Arguments.
+            _log.Debug("Вызов криптопровайдера (" + cryptoProprocess.StartInfo.FileName + ") с параметрами " + cryptoProprocess.StartInfo.Arguments.Replace(passwordArgument, "-password \"***\" "));
+            
+            cryptoProprocess.Start();
+            // Output is read only after exit. Very large stdout or stderr could fill the pipe
+            // buffer before the process exits.
+            cryptoProprocess.WaitForExit();
+
+            // Signature base64 is joined into one line by stripping CRLF.
+            string output = File.ReadAllText(tempFileOut)?.Replace("\r\n", "");
+
+            using (StreamReader outputReader = cryptoProprocess.StandardOutput)
+            using (StreamReader errReader = cryptoProprocess.StandardError)
+            {
+                string outStr = outputReader.ReadToEnd();
+                string errStr = errReader.ReadToEnd();
+                _log.Debug(string.Format("Результат вызова криптопровайдера:\r\n" +
+                    "Код возврата: {0}.\r\n" +
+                    "Возвращаемые данные: {1}.\r\n" +
+                    "output:\r\n" +
+                    "{2}\r\n" +
+                    "error:\r\n" +
+                    "{3}", cryptoProprocess.ExitCode, output, outStr, errStr));
+            }
+
+            // An empty output file means the signature failed; the exit code is included in the
+            // message.
+            if (string.IsNullOrEmpty(output))
+                throw new Exception(string.Format("Ошибка при формировании данных криптопровайдером. Код возврата: {0}", cryptoProprocess.ExitCode));
+
+            return output;
+        }
+
+        /// <summary>
+        /// Подписать данные УКЭП
+        /// </summary>
+        /// <param name="cryptoProvider">Криптопровайдер</param>
+        /// <param name="certificate">Сертификат</param>
+        /// <param name="certificatePin">ПИН сертификата</param>
+        /// <param name="filePath">Путь к файлу с данными для подписи</param>
+        /// <param name="detached">Отсоединить подписанные данные?</param>
+        public static string SignFile(CryptoProvider cryptoProvider, Certificate certificate, string certificatePin, string filePath, bool detached = false)
+        {
+            if (cryptoProvider == null || certificate == null)
+            {
+                _log.Debug("Криптопровайдер или сертификат не передан в метод.");
+                return null;
+            }
+            if (!cryptoProvider.Name.Contains("Crypto-Pro"))
+            {
+                _log.Debug("Криптопровайдер не Крипто ПРО! Возвращаем null.");
+                return null;
+            }
+            string tempFileIn = filePath;
+            string tempFileOut = System.IO.Path.GetTempFileName();
+            string passwordArgument = string.Format("-password \"{0}\" ", certificatePin?.Replace("\"", "\\\""));
+            Process cryptoProprocess = new Process();
+            cryptoProprocess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            cryptoProprocess.StartInfo.CreateNoWindow = true;
+            cryptoProprocess.StartInfo.UseShellExecute = false;
+            cryptoProprocess.StartInfo.RedirectStandardError = true;
+            cryptoProprocess.StartInfo.RedirectStandardOutput = true;
+            // Вызываем csptest.exe, лежащий рядом с provImagePath
+            cryptoProprocess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(cryptoProvider.ImagePath), "csptest.exe");
+            cryptoProprocess.StartInfo.Arguments = string.Format("-sfsign -sign {0}-in \"{1}\" -out \"{2}\"" +
+                " -my \"{3}\" {4}-base64 -add",
+                detached ? "-detached " : string.Empty,
+                tempFileIn,
+                tempFileOut,
+                certificate.Thumbprint.Replace("\"", "\\\""),
+                passwordArgument
+                );
+            cryptoProprocess.EnableRaisingEvents = true;
+
+            _log.Debug("Вызов криптопровайдера (" + cryptoProprocess.StartInfo.FileName + ") с параметрами " + cryptoProprocess.StartInfo.Arguments.Replace(passwordArgument, "-password \"***\" "));
+
+            cryptoProprocess.Start();
+            cryptoProprocess.WaitForExit();
+
+            string output = File.ReadAllText(tempFileOut)?.Replace("\r\n", "");
+
+            using (StreamReader outputReader = cryptoProprocess.StandardOutput)
+            using (StreamReader errReader = cryptoProprocess.StandardError)
+            {
+                string outStr = outputReader.ReadToEnd();
+                string errStr = errReader.ReadToEnd();
+                _log.Debug(string.Format("Результат вызова криптопровайдера:\r\n" +
+                    "Код возврата: {0}.\r\n" +
+                    "Возвращаемые данные: {1}.\r\n" +
+                    "output:\r\n" +
+                    "{2}\r\n" +
+                    "error:\r\n" +
+                    "{3}", cryptoProprocess.ExitCode, output, outStr, errStr));
+            }
+
+            if (string.IsNullOrEmpty(output))
+                throw new Exception(string.Format("Ошибка при формировании данных криптопровайдером. Код возврата: {0}", cryptoProprocess.ExitCode));
+
+            return output;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+internal static class VersionConsts
+{
+    internal static readonly Version CommonVersion = new Version("3.4.34.84");
+    internal const string VersionString = "3.4.34.84";
+}
