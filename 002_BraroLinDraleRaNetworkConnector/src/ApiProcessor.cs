@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using BraroLin.DraleRa.NetworkConnector.CommonModel;
 using BraroLin.DraleRa.NetworkConnector.CommonModel.Dto;
-using BraroLin.DraleRa.NetworkConnector.CommonModel.Printing;
 using BraroLin.DraleRa.NetworkConnector.Util;
 using System;
 using System.Collections.Generic;

@@ -10,7 +10,7 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
     /// Holds an ordered list of GS1 elements (AI code plus value). Enumeration follows list order,
     /// which is parse order for parsed barcodes.
     /// </summary>
-    internal class GS1 : IEnumerable<GS1.Element>
+    public class GS1 : IEnumerable<GS1.Element>
     {
         #region Constants
 

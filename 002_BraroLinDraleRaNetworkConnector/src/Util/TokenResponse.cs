@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using BraroLin.DraleRa.NetworkConnector.Common;
 using System;
 
 namespace BraroLin.DraleRa.NetworkConnector.Util
