@@ -9,7 +9,6 @@ using log4net;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services;
 using BraroLin.DraleRa.WelvaRia.Util;
 using DeviceId;
-using DeviceId.Windows.Wmi;
 
 namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
 {

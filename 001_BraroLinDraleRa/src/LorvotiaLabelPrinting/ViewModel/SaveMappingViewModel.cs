@@ -1,5 +1,3 @@
-using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Dialogs.Controls;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.Container;
 using BraroLin.DraleRa.WelvaRia.Model.Documents;
 using BraroLin.DraleRa.WelvaRia.Util;

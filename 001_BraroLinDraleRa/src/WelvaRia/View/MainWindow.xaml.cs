@@ -4,16 +4,11 @@ using DevExpress.XtraReports.UI;
 using DevExpress.Xpf.Ribbon;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Reports.UserDesigner;
-using DevExpress.Xpf.Printing;
 using Newtonsoft.Json;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.Model;
-using BraroLin.DraleRa.LorvotiaLabelPrinting.Reports;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.Util.Licensing;
 using BraroLin.DraleRa.NetworkConnector;
-using BraroLin.DraleRa.NetworkConnector.Converters;
-using BraroLin.DraleRa.NetworkConnector.Filters;
-using BraroLin.DraleRa.NetworkConnector.Models.Data;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -27,7 +22,6 @@ using System.Drawing;
 using System.Drawing.Printing;
 using DevExpress.Printing;
 using System.Drawing.Imaging;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using System.Net.Sockets;
 using Microsoft.Win32;
 using System.Printing;
@@ -35,7 +29,6 @@ using System.Management;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.Util;
 using Path = System.IO.Path;
 using log4net;
-using DevExpress.Xpf.Editors.Popups;
 
 namespace BraroLin.DraleRa.WelvaRia.View
 {

@@ -283,7 +283,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
                     var prnInfo = Util.BSmart.SimplePrinterInfo.GetPrinterInfoByName(printerName);
 
-                    List<Model.NleRule> rules;
+                    List<LorvotiaLabelPrinting.Model.NleRule> rules;
                     if (!CheckRules(csvAddRules, out rules, out error))
                     {
                         return false;
@@ -328,9 +328,9 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
         }
 
-        private static bool CheckRules(string addRules, out List<Model.NleRule> nleRules, out NetworkError error)
+        private static bool CheckRules(string addRules, out List<LorvotiaLabelPrinting.Model.NleRule> nleRules, out NetworkError error)
         {
-            nleRules = new List<Model.NleRule>();
+            nleRules = new List<LorvotiaLabelPrinting.Model.NleRule>();
             error = new NetworkError() { ErrorCode = 0, Error = "OK" };
 
             if (string.IsNullOrEmpty(addRules)) //правил нет.... ну и ладно...
@@ -346,7 +346,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
                     string cmd = ar.Split('=')[0];
                     string val = ar.Split('=')[1];
 
-                    nleRules.Add(new Model.NleRule { Command = cmd, Value = val });
+                    nleRules.Add(new LorvotiaLabelPrinting.Model.NleRule { Command = cmd, Value = val });
                 }
 
                 return true;

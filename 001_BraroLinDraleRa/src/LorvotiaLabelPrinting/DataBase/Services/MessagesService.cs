@@ -1,11 +1,9 @@
 using DeviceId;
-using DeviceId.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using BraroLin.DraleRa.LorvotiaLabelPrinting;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.Util;
 using BraroLin.DraleRa.NetworkConnector;
-using BraroLin.DraleRa.NetworkConnector.Dto;
 using System;
 using System.Collections.Generic;
 using System.Security.Policy;
@@ -22,7 +20,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
         /// </summary>
         public static InfoMessage CheckMessages(int type, out ConnectorError error)
         {
-            string deviceId = GetDeviceID();
+            string deviceId = WelvaRia.Model.CustomLicenseModel.GetDeviceID();
             string version = VersionConsts.CommonVersion.ToString();
 
             InfoMessage responseMessage = new InfoMessage()

@@ -4,15 +4,11 @@ using BraroLin.DraleRa.LorvotiaLabelPrinting.ApiModel;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.Util;
 using BraroLin.DraleRa.WelvaRia.DataBase;
 using BraroLin.DraleRa.NetworkConnector;
-using BraroLin.DraleRa.NetworkConnector.Dto;
-using BraroLin.DraleRa.NetworkConnector.Hash;
-using BraroLin.DraleRa.NetworkConnector.LicenseRequestModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using BraroLin.DraleRa.Common;
-using BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Model.Entities.BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities;
+using BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities;
 
 namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 {

@@ -1,6 +1,5 @@
 using BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Model.Entities;
 using BraroLin.DraleRa.WelvaRia.DataBase;
-using BraroLin.DraleRa.WelvaRia.DataBase.Model.DatabaseDto;
 using System;
 using System.Collections.Generic;
 using System.Linq;

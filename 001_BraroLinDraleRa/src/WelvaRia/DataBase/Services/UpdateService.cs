@@ -14,8 +14,6 @@ using System.IO;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Text;
-using BraroLin.DraleRa.WelvaRia.Document_Processing;
-using BraroLin.DraleRa.WelvaRia.LorvotiaLabelBarCodeAnalyser;
 
 namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
 {
@@ -47,14 +45,17 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                 try
                 {
                     dataContext.Database.ExecuteSqlCommand(
-                        "CREATE TABLE NleProducts ( Id nvarchar NOT NULL PRIMARY KEY, Name nvarchar,ProductName nvarchar, PublicKey nvarchar, ProductNum integer )");
+                        "CREATE TABLE IF NOT EXISTS NleProducts ( Id nvarchar NOT NULL PRIMARY KEY, Name nvarchar,ProductName nvarchar, PublicKey nvarchar, ProductNum integer )");
                     log.Info("Добавляем таблицу ");
-                    // These seed rows are added only when the CREATE above succeeded, i.e. on the
-                    // run that first creates the table, so deleting them later never reseeds them.
-                    dataContext.NleProducts.Add(new NleProduct() { ProductName = "Поддержка скриптов", Id = "08de395b-bb36-47a5-80b9-0763e65063e3", ProductNum = 6, Name ="DesignerScripts", PublicKey = "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEDQIAXV9plunQFsvPEC2B7XrGDG/fjmT+VoLpi6dZoP5UybsTCDtEzZ4RnjGfh3v+Q+UGWxGGKpgVhCktcACBGg==" });
-                    dataContext.SaveChanges();
-                    dataContext.NleProducts.Add(new NleProduct() { ProductName = "Конструктор этикеток", Id = "3aa6d1a6-f224-4f8e-b936-bef58a092acb", ProductNum = 2, Name="Designer", PublicKey = "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEzGoapxEMDGE2MMej7DRkY6my0NrHu2MmfUX1lUb1PUcJhkfLOHD9g979st403L0hiLZwIVQbbctw5NOACrYHlw==" });
-                    dataContext.SaveChanges();
+                    // The table may already exist (a fresh database gets it from the initializer), so the
+                    // seed rows go in whenever it is empty.
+                    if (!dataContext.NleProducts.Any())
+                    {
+                        dataContext.NleProducts.Add(new NleProduct() { ProductName = "Поддержка скриптов", Id = "08de395b-bb36-47a5-80b9-0763e65063e3", ProductNum = 6, Name ="DesignerScripts", PublicKey = "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEDQIAXV9plunQFsvPEC2B7XrGDG/fjmT+VoLpi6dZoP5UybsTCDtEzZ4RnjGfh3v+Q+UGWxGGKpgVhCktcACBGg==" });
+                        dataContext.SaveChanges();
+                        dataContext.NleProducts.Add(new NleProduct() { ProductName = "Конструктор этикеток", Id = "3aa6d1a6-f224-4f8e-b936-bef58a092acb", ProductNum = 2, Name="Designer", PublicKey = "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEzGoapxEMDGE2MMej7DRkY6my0NrHu2MmfUX1lUb1PUcJhkfLOHD9g979st403L0hiLZwIVQbbctw5NOACrYHlw==" });
+                        dataContext.SaveChanges();
+                    }
 
                 }
                 catch

@@ -1,5 +1,5 @@
 using Ganss.Excel;
-using BraroLin.DraleRa.WelvaRia.Util;
+using BraroLin.DraleRa.NetworkConnector.Util;
 
 namespace BraroLin.DraleRa.WelvaRia.Model.Entities
 {

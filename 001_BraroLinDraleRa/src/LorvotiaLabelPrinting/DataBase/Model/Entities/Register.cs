@@ -4,23 +4,20 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.SQLite;
 
-namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Model.Entities
+namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities
 {
-    namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities
+    /// <summary>
+    /// Name is the primary key, so each setting name occurs at most once. The services look
+    /// rows up by these fixed names.
+    /// </summary>
+    [Table("Registers")]
+    public class Register
     {
-        /// <summary>
-        /// Name is the primary key, so each setting name occurs at most once. The services look
-        /// rows up by these fixed names.
-        /// </summary>
-        [Table("Registers")]
-        public class Register
-        {
-            [Key]
-            public string Name { get; set; }
+        [Key]
+        public string Name { get; set; }
 
-            public string Value { get; set; }
+        public string Value { get; set; }
 
 
-        }
     }
 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using BraroLin.DraleRa.LorvotiaLabelPrinting.Model.Entities;
 using BraroLin.DraleRa.NetworkConnector.CommonModel.Dto;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
