@@ -1,4 +1,6 @@
 using System.Data.Common;
+using System.Data.Entity.Core.EntityClient;
+using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Core.Common;
 using System.Data.SQLite;
 using System.Data.SQLite.EF6;
@@ -24,6 +26,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase
                 (DbProviderServices) SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices));
             SetProviderServices("System.Data.SQLite", services);
             SetProviderServices("System.Data.SQLite.EF6", services);
+            SetProviderFactoryResolver(new SQLiteProviderFactoryResolver());
             
         }
 
@@ -34,6 +37,22 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase
         {
             var sqLiteDbConnection = new SQLiteConnection(connectionString);
             return sqLiteDbConnection;
+        }
+    }
+
+    /// <summary>
+    /// The netstandard SQLiteConnection does not name its factory, so EF is told it here; every
+    /// other connection (EF's own EntityConnection included) gets the usual answer.
+    /// </summary>
+    public class SQLiteProviderFactoryResolver : IDbProviderFactoryResolver
+    {
+        public DbProviderFactory ResolveProviderFactory(DbConnection connection)
+        {
+            if (connection is SQLiteConnection)
+                return SQLiteFactory.Instance;
+            if (connection is EntityConnection)
+                return EntityProviderFactory.Instance;
+            return DbProviderFactories.GetFactory(connection);
         }
     }
 }

@@ -10,6 +10,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase
     /// Every service method builds its own short-lived context, so entities loaded in one call are
     /// not tracked by another.
     /// </summary>
+    [DbConfigurationType(typeof(CsmDatabaseConfiguration))]
     public class CsmDatabaseContext : DbContext
     {
 

@@ -117,6 +117,9 @@ namespace BraroLin.DraleRa.WelvaRia.Model
                 DocumentationDirectory = Path.Combine(ExeDirectory, "Documents");
                 SamplesDirectory = Path.Combine(ExeDirectory, @"..\Samples");
                 LogFile = Path.Combine(roaming, @"Dorromex\LorvotiaLabel\Logs\LorvotiaLabelAppLog.txt");
+                CurrentUserLicenses = Path.Combine(roaming, @"Dorromex\LorvotiaLabel\Licenses");
+                AllUsersLicenses = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dorromex\LorvotiaLabel\Licenses");
+                ExportMarkingCodesDirectory = Path.Combine(roaming, @"Dorromex\LorvotiaLabel\Export");
             }
         }
     }

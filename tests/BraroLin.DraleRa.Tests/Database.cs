@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using BraroLin.DraleRa.WelvaRia.DataBase.Services;
+using log4net;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BraroLin.DraleRa.Tests
+{
+    /// <summary>
+    /// A test of the program's database: skipped where SQLite's native library is not served.
+    /// </summary>
+    public sealed class DatabaseFactAttribute : FactAttribute
+    {
+        public DatabaseFactAttribute()
+        {
+            bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+            if (!windows && RuntimeInformation.ProcessArchitecture != Architecture.X64)
+                Skip = "SQLite.Interop.dll is served for linux-x64 and Windows only; this machine is " + RuntimeInformation.ProcessArchitecture;
+        }
+    }
+
+    public static class Database
+    {
+        static Database()
+        {
+            WpfStandIn.Install();
+        }
+
+        /// <summary>
+        /// The file that the program's settings name (a plain file name in the working folder off Windows).
+        /// </summary>
+        public const string FilePath = @"C:\ProgramData\Dorromex\LorvotiaLabel\LorvotiaLabel.sqlite";
+
+        /// <summary>
+        /// Deletes the database and starts the program's update on a new one.
+        /// </summary>
+        public static void Fresh()
+        {
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(FilePath);
+            Assert.True(UpdateService.CheckUpdates(LogManager.GetLogger(typeof(Database))));
+        }
+    }
+}
