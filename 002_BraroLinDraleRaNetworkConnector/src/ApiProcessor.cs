@@ -115,7 +115,7 @@ namespace BraroLin.DraleRa.NetworkConnector
                 _log.Error("Ошибка получения токена ", ex);
 
             }
-            return true;
+            return false;
         }
 
         public TokenResponse Login()
@@ -569,7 +569,7 @@ namespace BraroLin.DraleRa.NetworkConnector
             {
                 _log.Error("Ошибка сброса регистрации ", ex);
             }
-            return true;
+            return false;
         }
 
         public string GetVersion()

@@ -712,9 +712,8 @@ namespace BraroLin.DraleRa.NetworkConnector
             {
                 _log.Error("Ошибка сброса регистрации ", ex);
             }
-            // Reached only after an exception, so a thrown error reports true just like success;
-            // only a non-zero transport code returns false.
-            return true;
+            // Reached only after an exception, which is reported as a failure.
+            return false;
         }
 
         /// <summary>

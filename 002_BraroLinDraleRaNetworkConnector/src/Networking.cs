@@ -144,7 +144,9 @@ namespace BraroLin.DraleRa.NetworkConnector
                 _log.Error($"<<<Ошибка WebProtocolError при отправке {method}-запроса", ex);
                 using (var streamReader = new StreamReader(ex.Response.GetResponseStream()))
                 {
-                    streamReader.ReadToEnd();
+                    var result = streamReader.ReadToEnd();
+                    networkingResponse.GlobalError = new NetworkError { ErrorCode = 1, Error = result };
+                    networkingResponse.Body = result;
 
                     return networkingResponse;
                 }
