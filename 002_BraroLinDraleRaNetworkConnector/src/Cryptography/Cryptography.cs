@@ -49,8 +49,8 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
             foreach (string subKey in defaultProviders.GetSubKeyNames())
             {
                 // Ключ записи криптопровайдера начинается на "Crypto-Pro GOST ..."
-                // Название провайдера должно обязательно иметь "GOST"
-                if (!subKey.Contains(@"GOST"))
+                // Название провайдера должно обязательно иметь "GOST" (имена ключей реестра не зависят от регистра)
+                if (subKey.IndexOf(@"GOST", StringComparison.OrdinalIgnoreCase) < 0)
                     continue;
 
                 RegistryKey providerKey = defaultProviders.OpenSubKey(subKey);

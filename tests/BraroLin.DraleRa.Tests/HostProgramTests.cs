@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using BraroLin.DraleRa.NetworkConnector;
+using BraroLin.DraleRa.NetworkConnector.Cryptography;
+using Microsoft.Win32;
+using StandInServer;
+using Xunit;
+
+namespace BraroLin.DraleRa.Tests
+{
+    /// <summary>
+    /// The library's calls to Windows host programs, run against their stand-ins in stubs/.
+    /// </summary>
+    public class HostProgramTests
+    {
+        private const string ProvidersKey = @"Software\Microsoft\Cryptography\Defaults\Provider";
+
+        private static string Run(string file, string arguments)
+        {
+            var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, output);
+            return output;
+        }
+
+        [Fact]
+        public void ProvidersComeFromRegistry()
+        {
+            var names = new[] { "Crypto-Pro GOST R 34.10-2012 Test CSP", "Crypto-Pro GOST R 34.10-2012 Test Strong CSP", "Test RSA Provider" };
+            using (var root = Registry.LocalMachine.CreateSubKey(ProvidersKey))
+            {
+                foreach (string name in names)
+                    using (var key = root.CreateSubKey(name))
+                        key.SetValue("Image Path", "/opt/cprocsp/lib/cpcsp.dll");
+                try
+                {
+                    // Mono keeps registry key names in lower case; Windows keeps them as written.
+                    var providers = Cryptography.GetCryptoProviders().Where(p => names.Contains(p.Name, StringComparer.OrdinalIgnoreCase)).ToList();
+                    // The two GOST entries share one image path, so one of them is listed; the RSA one is not.
+                    Assert.Contains("gost", providers.Single().Name.ToLowerInvariant());
+                    Assert.Equal("/opt/cprocsp/lib/cpcsp.dll", providers.Single().ImagePath);
+                }
+                finally
+                {
+                    foreach (string name in names)
+                        root.DeleteSubKeyTree(name);
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SignsStringThroughCsptest(bool detached)
+        {
+            string folder = Path.Combine(Directory.GetCurrentDirectory(), "csptest");
+            string key = Path.Combine(folder, "signer.key"), cert = Path.Combine(folder, "signer.crt");
+            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout \"{key}\" -out \"{cert}\" -subj /CN=LorvotiaLabelTest -days 1");
+            string thumbprint = new X509Certificate2(cert).Thumbprint;
+            File.WriteAllText(Path.Combine(folder, thumbprint + ".pem"), File.ReadAllText(cert) + File.ReadAllText(key));
+
+            var provider = new CryptoProvider { Name = "Crypto-Pro GOST R 34.10-2012 Cryptographic Service Provider", ImagePath = Path.Combine(folder, "cpcsp.dll") };
+            string signature = Cryptography.SignString(provider, new Certificate { Thumbprint = thumbprint }, "1234", "подписываемые данные", detached);
+
+            string signatureFile = Path.GetTempFileName(), contentFile = Path.GetTempFileName();
+            File.WriteAllBytes(signatureFile, Convert.FromBase64String(signature));
+            File.WriteAllText(contentFile, "подписываемые данные");
+            string content = detached ? $" -content \"{contentFile}\"" : "";
+            Assert.Contains("Verification successful", Run("openssl", $"cms -verify -binary -inform DER -in \"{signatureFile}\"{content} -CAfile \"{cert}\" -out /dev/null"));
+
+            Assert.Null(Cryptography.SignString(new CryptoProvider { Name = "Test RSA Provider", ImagePath = provider.ImagePath }, new Certificate { Thumbprint = thumbprint }, "", "x"));
+        }
+
+        [Fact]
+        public void CurlCommandRunsThroughCurlExe()
+        {
+            using (var server = new Server("licence", Server.FreePort()))
+            {
+                string answer = Networking.ExecuteCurl($"curl 'http://127.0.0.1:{server.Port}/GetMessage' -H \"Content-Type: application/json\" --data-raw '{{\"deviceId\":\"dev-1\",\"version\":\"3.4\"}}' --compressed");
+                Assert.Contains("dev-1", answer);
+                Assert.Contains("3.4", answer);
+            }
+            Assert.Equal("", Networking.ExecuteCurl(""));
+        }
+    }
+}
