@@ -41,6 +41,9 @@ namespace BraroLin.DraleRa.Tests
         {
             System.Data.SQLite.SQLiteConnection.ClearAllPools();
             File.Delete(FilePath);
+            // Entity Framework runs the initializer once a process; a new file needs it again.
+            using (var context = new WelvaRia.DataBase.CsmDatabaseContext())
+                context.Database.Initialize(force: true);
             Assert.True(UpdateService.CheckUpdates(LogManager.GetLogger(typeof(Database))));
         }
     }

@@ -33,9 +33,11 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
         public static string ComputeSHA256HashFile(string pathFile)
         {
-            FileInfo fi = new FileInfo(pathFile);
-
-            return string.Empty;
+            using (var stream = File.OpenRead(pathFile))
+            using (var sha = SHA256.Create())
+            {
+                return JoinBytes(sha.ComputeHash(stream));
+            }
 
         }
 

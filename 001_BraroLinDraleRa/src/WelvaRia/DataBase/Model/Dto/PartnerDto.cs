@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Security;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities;
 
 namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
@@ -76,13 +77,12 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
             error = "OK";
             try
             {
-                // Only Name is copied, and every other field keeps its default. A null partner
-                // throws here, and the last catch then returns null.
-                var partnerDto = new PartnerDto
-                {
-                    Name = partner.Name
-                };
-                return partnerDto;
+                // The structured address is read from the camelCase JSON that UpdatePartner writes
+                // to FullAddress. A null partner throws here, and the last catch then returns null.
+                var address = string.IsNullOrEmpty(partner.FullAddress) ? null
+                    : JsonConvert.DeserializeObject<OrganizationAddressDto>(partner.FullAddress,
+                        new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
+                return FromModel(partner, address);
             }
             catch (JsonSerializationException e)
             {
@@ -97,10 +97,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
                 address.Settlement = "";
 
 
-                var result = new PartnerDto
-                {
-                    Name = partner.Name
-                };
+                var result = FromModel(partner, address);
 
                 // Formatting the exception puts its full text, including stack trace, into error.
                 error = string.Format("Serialize error {0}", e);
@@ -112,6 +109,26 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
                 error = "Get entity error";
                 return null;
             }
+        }
+
+        private static PartnerDto FromModel(Partner partner, OrganizationAddressDto address)
+        {
+            return new PartnerDto
+            {
+                PartnerId = partner.PartnerId,
+                Inn = partner.Inn,
+                Kpp = partner.Kpp,
+                Name = partner.Name,
+                MainInfo = partner.MainInfo,
+                PartnerTypeId = partner.PartnerTypeId,
+                Phone = partner.Phone,
+                Email = partner.Email,
+                Address = address,
+                EdoId = partner.EdoId,
+                SecondName = partner.SecondName,
+                SurName = partner.SurName,
+                TypeId = partner.TypeId
+            };
         }
         #endregion
     }
