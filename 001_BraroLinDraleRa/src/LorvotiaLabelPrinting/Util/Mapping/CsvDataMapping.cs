@@ -2,6 +2,7 @@ using BraroLin.DraleRa.WelvaRia.Model.Print;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Reflection;
 
 namespace BraroLin.DraleRa.LorvotiaLabelPrinting.Util.Mapping
@@ -39,16 +40,16 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.Util.Mapping
         #region Public Methods
 
         /// <summary>
-        /// Lists public fields of MarkingStickerBase; auto-property backing fields are included
-        /// only if reflection returns them as public.
+        /// Lists the data fields of MarkingStickerBase: the backing fields of its auto-properties,
+        /// named after their properties.
         /// </summary>
         public static System.Collections.Generic.List<string> getStickerFields()
         {
             var stick = new MarkingStickerBase();
 
-            FieldInfo[] myFields = stick.GetType().GetFields();
+            FieldInfo[] myFields = stick.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
             List<string> myFieldNames = new List<string>();
-            foreach (FieldInfo item in myFields)
+            foreach (FieldInfo item in myFields.Where(f => f.Name.EndsWith(">k__BackingField")))
             {
                 // Turns a compiler backing-field name such as "<Code>k__BackingField" into "Code";
                 // plain field names pass through unchanged.
