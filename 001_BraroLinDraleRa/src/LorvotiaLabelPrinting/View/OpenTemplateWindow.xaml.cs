@@ -1,5 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.ApiModel;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel;
+using DevExpress.Xpf.Reports.UserDesigner;
 
 namespace BraroLin.DraleRa.LorvotiaLabelPrinting.View
 {
@@ -11,6 +14,19 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.View
         public OpenTemplateWindow()
         {
             InitializeComponent();
+        }
+
+        public OpenTemplateWindow(Window owner, ReportDesigner designer, NLEServerInfo server) : this()
+        {
+            DataContext = new OpenTemplateViewModel(owner, designer, server) { Close = result => Close() };
+        }
+
+        /// <summary>
+        /// A new selection refreshes the preview.
+        /// </summary>
+        private void TemplateGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as OpenTemplateViewModel)?.ChangeTemplateCommand.Execute(null);
         }
     }
 }

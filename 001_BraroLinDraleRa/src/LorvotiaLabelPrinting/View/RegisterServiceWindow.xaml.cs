@@ -1,4 +1,6 @@
 using System.Windows;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel;
+using BraroLin.DraleRa.NetworkConnector;
 
 namespace BraroLin.DraleRa.LorvotiaLabelPrinting.View
 {
@@ -10,6 +12,11 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.View
         public RegisterServiceWindow()
         {
             InitializeComponent();
+        }
+
+        public RegisterServiceWindow(ApiProcessor apiProcessor) : this()
+        {
+            DataContext = new RegisterServiceViewModel(apiProcessor) { Close = result => Close() };
         }
     }
 }

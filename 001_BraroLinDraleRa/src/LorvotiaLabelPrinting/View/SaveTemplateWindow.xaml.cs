@@ -1,4 +1,6 @@
 using System.Windows;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel;
+using DevExpress.Xpf.Reports.UserDesigner;
 
 namespace BraroLin.DraleRa.LorvotiaLabelPrinting.View
 {
@@ -11,5 +13,10 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.View
         {
             InitializeComponent();
         }    
+
+        public SaveTemplateWindow(Window owner, ReportDesigner designer) : this()
+        {
+            DataContext = new SaveTemplateViewModel(owner, designer) { Close = result => Close() };
+        }
     }
 }

@@ -27,6 +27,16 @@ using Microsoft.Win32;
 using System.Printing;
 using System.Management;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.Util;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.Container;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Model.Dto;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Model.Entities;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.View;
+using BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel;
+using BraroLin.DraleRa.NetworkConnector.CommonModel.Dto;
+using BraroLin.DraleRa.NetworkConnector.NLEModel.Dto;
+using BraroLin.DraleRa.WelvaRia.Model;
+using BraroLin.DraleRa.WelvaRia.Util;
+using System.Collections.ObjectModel;
 using Path = System.IO.Path;
 using log4net;
 
@@ -40,6 +50,8 @@ namespace BraroLin.DraleRa.WelvaRia.View
         private ApiProcessor _apiProcessor;
         private JsonSerializerSettings _serializerSettings;
         private UserModel ApiUserModel { get; set; }
+        private readonly PrintingModel _printingModel = new PrintingModel();
+        private readonly CommonModel _commonModel = new CommonModel();
 
         /// <summary>
         /// Reads the saved API user and last opened template, then opens that template or starts a
@@ -107,6 +119,7 @@ namespace BraroLin.DraleRa.WelvaRia.View
             this.reportDesigner.ShowPreviewTab = false;  
 
             var childs = LayoutTreeHelper.GetVisualChildren(this).ToList();
+            Loaded += (sender, e) => LoadAdminPanel();
         }
         /// <summary>
         /// Depth-first search of the visual tree. Returns the first descendant that has both type T
@@ -435,7 +448,177 @@ namespace BraroLin.DraleRa.WelvaRia.View
             this.reportDesigner.ActiveDocument.Report.BeforePrint += Report_BeforePrint;
             System.Windows.MessageBox.Show("Наш Лейбл : Дизайнер, ООО 'Этикетка-Плюс'  2023",
             "О программе");
+            ShowOwnedDialog(new AboutWindow());
+        }
 
+        private void ShowOwnedDialog(Window window)
+        {
+            window.Owner = this;
+            window.ShowDialog();
+        }
+
+        private void RegisterServiceButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            ShowOwnedDialog(new RegisterServiceWindow(_apiProcessor));
+            LoadAdminPanel();
+        }
+
+        private void LicenseButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            ShowOwnedDialog(new NLLicenseWindow(new NlLicenseViewModel(_apiProcessor, true, CustomLicenseModel.GetDeviceID())));
+        }
+
+        private void ServiceLicenseButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            if (!(serviceGrid.SelectedItem is ServiceInfoDto service))
+            {
+                Utils.ShowErrorMessage("Выберите службу в списке служб", "Лицензия службы");
+                return;
+            }
+            ShowOwnedDialog(new NLLicenseWindow(new NlLicenseViewModel(ServiceProcessor(service), false, service.DeviceId)));
+        }
+
+        private void SettingsButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            ShowOwnedDialog(new SettingsWindow());
+        }
+
+        private void OpenTemplateButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            ShowOwnedDialog(new OpenTemplateWindow(this, this.reportDesigner, RegistersService.GetServerInfo(out _)));
+        }
+
+        private void SaveTemplateButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            ShowOwnedDialog(new SaveTemplateWindow(this, this.reportDesigner));
+        }
+
+        private void SaveMappingButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            ShowOwnedDialog(new SaveMappingWindow(_printingModel));
+        }
+
+        private void ImportButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            ShowOwnedDialog(new ImportWindow(_commonModel));
+        }
+
+        private void ExportButton_ItemClick(object sender, ItemClickEventArgs e)
+        {
+            ShowOwnedDialog(new ExportWindow(_commonModel));
+        }
+
+        /// <summary>
+        /// A print service's client with the stored service credentials.
+        /// </summary>
+        private ApiProcessor ServiceProcessor(ServiceInfoDto service)
+        {
+            return new ApiProcessor(_apiProcessor.User, _apiProcessor.Password, service.Address, service.Port);
+        }
+
+        /// <summary>
+        /// Fills the administration panel: every registered service as its host reports it, and
+        /// the local templates.
+        /// </summary>
+        private void LoadAdminPanel()
+        {
+            var services = new List<ServiceInfoDto>();
+            foreach (var service in ApiServicesService.GetServices(out _))
+            {
+                var info = new ServiceInfoDto { Address = service.Address, Port = service.Port };
+                LoadServiceInfo(info);
+                services.Add(info);
+            }
+            serviceGrid.ItemsSource = services;
+            localTemplateGrid.ItemsSource = TemplateService.GetTemplates(out _);
+        }
+
+        /// <summary>
+        /// A service that does not answer keeps its error as its status.
+        /// </summary>
+        private void LoadServiceInfo(ServiceInfoDto info)
+        {
+            var processor = ServiceProcessor(info);
+            var login = processor.Login();
+            info.Status = login?.Error.Error ?? "Ошибка подключения к службе";
+            if (login == null || login.Error.ErrorCode != 0)
+                return;
+
+            info.Version = processor.GetVersion();
+            var host = processor.GetHostInfo(out var error);
+            if (host == null)
+            {
+                info.Status = error.Error;
+                return;
+            }
+            info.DeviceId = host.DeviceId;
+            info.Printers = new ObservableCollection<string>(host.Printers ?? new string[0]);
+            info.ServicePrinters = new ObservableCollection<PrinterDto>(host.ServicePrinters ?? new PrinterDto[0]);
+            info.Templates = host.Templates;
+            info.Tasks = host.Tasks;
+            info.Jobs = host.Jobs;
+        }
+
+        private void ServiceGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var service = serviceGrid.SelectedItem as ServiceInfoDto;
+            serviceTemplateGrid.ItemsSource = service?.Templates;
+            serviceDriversGrid.ItemsSource = service?.Printers;
+            servicePrintersGrid.ItemsSource = service?.ServicePrinters;
+            serviceTasksGrid.ItemsSource = service?.Tasks;
+            serviceJobsGrid.ItemsSource = service?.Jobs;
+        }
+
+        private void ServiceItem_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!(serviceGrid.SelectedItem is ServiceInfoDto service))
+                return;
+            service.SelectedTemplate = serviceTemplateGrid.SelectedItem as TemplateDto;
+            service.SelectedPrinter = servicePrintersGrid.SelectedItem as PrinterDto;
+            service.SelectedTask = serviceTasksGrid.SelectedItem as TaskDto;
+            service.SelectedJob = serviceJobsGrid.SelectedItem as JobDto;
+        }
+
+        /// <summary>
+        /// Copies the selected template of the selected service into the local store.
+        /// </summary>
+        private void DownloadTemplate_Click(object sender, RoutedEventArgs e)
+        {
+            var service = serviceGrid.SelectedItem as ServiceInfoDto;
+            if (service?.SelectedTemplate == null)
+            {
+                Utils.ShowErrorMessage("Выберите шаблон службы", "Скачать шаблон");
+                return;
+            }
+            var body = ServiceProcessor(service).GetTemplateById(service.SelectedTemplate.TemplateId, out string error);
+            if (error != "OK")
+                Utils.ShowErrorMessage(error, "Скачать шаблон");
+            else if (!TemplateService.AddTemplate(JsonConvert.DeserializeObject<Template>(body), out error))
+                Utils.ShowErrorMessage(error, "Скачать шаблон");
+            RefreshTemplates(service);
+        }
+
+        /// <summary>
+        /// Sends the selected local template to the selected service.
+        /// </summary>
+        private void UploadTemplate_Click(object sender, RoutedEventArgs e)
+        {
+            var service = serviceGrid.SelectedItem as ServiceInfoDto;
+            if (service == null || !(localTemplateGrid.SelectedItem is Template template))
+            {
+                Utils.ShowErrorMessage("Выберите службу и локальный шаблон", "Загрузить шаблон");
+                return;
+            }
+            if (!ServiceProcessor(service).AddTemplate(JsonConvert.SerializeObject(template, _serializerSettings), out string error))
+                Utils.ShowErrorMessage(error, "Загрузить шаблон");
+            RefreshTemplates(service);
+        }
+
+        private void RefreshTemplates(ServiceInfoDto service)
+        {
+            localTemplateGrid.ItemsSource = TemplateService.GetTemplates(out _);
+            LoadServiceInfo(service);
+            serviceTemplateGrid.ItemsSource = service.Templates;
         }
 
 

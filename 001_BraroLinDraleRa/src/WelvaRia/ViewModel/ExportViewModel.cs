@@ -1,10 +1,16 @@
+using CsvHelper;
 using log4net;
 
+using BraroLin.DraleRa.WelvaRia.DataBase;
+using BraroLin.DraleRa.WelvaRia.DataBase.Services;
 using BraroLin.DraleRa.WelvaRia.Model;
+using BraroLin.DraleRa.WelvaRia.Model.Entities;
 using BraroLin.DraleRa.WelvaRia.Util;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
 using System.Windows;
 
 namespace BraroLin.DraleRa.WelvaRia.ViewModel
@@ -255,7 +261,14 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
         {
             try
             {
-                exportError = "Данные успешно экспортированы";
+                // One code a line; with the date range on, only the codes printed within it.
+                string filePath = ExportFilePath("MarkingCodes", "txt");
+                using (var db = new CsmDatabaseContext())
+                {
+                    var codes = db.Codes.ToList().Where(c => !IsCheckDate || IsPrintedInRange(c.PrintedTimestamp)).Select(c => c.MarkingCode);
+                    File.WriteAllLines(filePath, codes);
+                }
+                exportError = "Данные успешно экспортированы в файл " + filePath;
             }
             catch (Exception exception)
             {
@@ -268,13 +281,34 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
         {
             try
             {
-                exportError = "Справочник успешно экспортирован";
+                // The same ';' CSV that the import reads.
+                string filePath = ExportFilePath("Nomenclature", "csv");
+                using (var writer = new StreamWriter(filePath))
+                using (var csv = new CsvWriter(writer))
+                {
+                    csv.Configuration.Delimiter = ";";
+                    csv.WriteRecords(ProductsService.GetProducts(out _).Select(p => new ClientNomenclatureBase { Gtin = p.Gtin, ProductName = p.Name }));
+                }
+                exportError = "Справочник успешно экспортирован в файл " + filePath;
             }
             catch (Exception exception)
             {
                 _log.Error("Ошибка экспорта справочника номенклатуры", exception);
                 exportError = "Ошибка экспорта справочника номенклатуры";
             }
+        }
+
+        private static string ExportFilePath(string name, string extension)
+        {
+            string directory = CommonModel.LocalPaths.Instance.ExportMarkingCodesDirectory;
+            Directory.CreateDirectory(directory);
+            return Path.Combine(directory, $"{name}_{DateTime.Now:yyyyMMdd_HHmmss}.{extension}");
+        }
+
+        private bool IsPrintedInRange(string printedTimestamp)
+        {
+            return DateTime.TryParse(printedTimestamp, out DateTime printed)
+                   && printed.Date >= BeginPrintedDate.Date && printed.Date <= EndPrintedDate.Date;
         }
 
         /// <summary>

@@ -131,6 +131,7 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
             {               
                 importErrors = new List<string>();
                 SelectImportFileCommand = new DelegateCommand(OnSelectImportFile, null);
+                OkCommand = new DelegateCommand(() => ImportNomenclature<Model.Entities.ClientNomenclatureBase>(out _), null);
 
                 ImportProducts = new ObservableCollection<DataBase.Model.Dto.ProductDto>();
                 LoadGtins();
@@ -164,6 +165,7 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
                 // the placeholder added above remains.
                 foreach (var product in DataBase.Services.ProductsService.GetProducts(out _))
                 {
+                    ImportProducts.Add(DataBase.Model.Dto.ProductDto.FromModel(product));
                 }
             }
             catch (Exception exception)
