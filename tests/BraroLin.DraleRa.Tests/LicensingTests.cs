@@ -42,7 +42,7 @@ namespace BraroLin.DraleRa.Tests
         /// <summary>
         /// A licence in the program's format, signed with a key made here (or with none).
         /// </summary>
-        private static string LicenceXml(string fingerPrint, DateTime expiration, string serial = "SN-1", AsymmetricKeyParameter signingKey = null)
+        internal static string LicenceXml(string fingerPrint, DateTime expiration, string serial = "SN-1", AsymmetricKeyParameter signingKey = null)
         {
             var xml = new XElement("License",
                 new XElement("Type", "Standard"),
@@ -136,21 +136,6 @@ namespace BraroLin.DraleRa.Tests
             Assert.StartsWith("Срок действия лицензии истек", message);
         }
 
-        [Fact]
-        public void PrintRulesAreParsed()
-        {
-            var checkRules = typeof(LicenseService).GetMethod("CheckRules", BindingFlags.NonPublic | BindingFlags.Static);
-            var args = new object[] { "CheckSerial=1;CheckVID=2D84", null, null };
-            Assert.True((bool)checkRules.Invoke(null, args));
-            var rules = (List<NleRule>)args[1];
-            Assert.Equal(new[] { "CheckSerial", "CheckVID" }, rules.ConvertAll(r => r.Command));
-            Assert.Equal("2D84", rules[1].Value);
-
-            args = new object[] { "CheckSerial", null, null };
-            Assert.False((bool)checkRules.Invoke(null, args));
-            Assert.Equal(500, ((NetworkError)args[2]).ErrorCode);
-        }
-
         [DatabaseFact]
         public void DemoLicenceForThisDevice()
         {
@@ -190,20 +175,6 @@ namespace BraroLin.DraleRa.Tests
             Assert.StartsWith("Истек срок действия лицензии", message);
         }
 
-        [Fact]
-        public void PrinterLicenceFiles()
-        {
-            using (new Server("printer", 9100, "TSC-0042"))
-                Assert.Equal("TSC-0042", TscPrinter.GetEthernetSerialNumber("127.0.0.1"));
-            Assert.Equal("-1", TscPrinter.GetEthernetSerialNumber("127.0.0.1"));
-
-            var generator = new ECKeyPairGenerator();
-            generator.Init(new ECKeyGenerationParameters(X9ObjectIdentifiers.Prime256v1, new SecureRandom()));
-            var otherKey = generator.GenerateKeyPair().Private;
-            Assert.False(LicenseVerifier.CheckLicence(Encoding.UTF8.GetBytes(LicenceXml("", DateTime.Now.AddYears(1), "TSC-0042", otherKey)), "TSC-0042"));
-            Assert.False(LicenseVerifier.CheckLicence(Encoding.UTF8.GetBytes(LicenceXml("", DateTime.Now.AddYears(1), "TSC-0001", otherKey)), "TSC-0042"));
-        }
-
         [DatabaseFact]
         public void VendorMessages()
         {
@@ -237,6 +208,41 @@ namespace BraroLin.DraleRa.Tests
 
             string scripts = viewModel.GetLicenseRequest(6, out error);
             Assert.Equal(ProductIdentifier.DesignerScripts, JsonConvert.DeserializeObject<LicenseRequest>(HttpUtility.UrlDecode(scripts).DecodeBase64()).Product);
+        }
+    }
+
+    /// <summary>
+    /// The parts of the printer licence check that need no database.
+    /// </summary>
+    public class PrinterLicenceTests
+    {
+        [Fact]
+        public void PrintRulesAreParsed()
+        {
+            var checkRules = typeof(LicenseService).GetMethod("CheckRules", BindingFlags.NonPublic | BindingFlags.Static);
+            var args = new object[] { "CheckSerial=1;CheckVID=2D84", null, null };
+            Assert.True((bool)checkRules.Invoke(null, args));
+            var rules = (List<NleRule>)args[1];
+            Assert.Equal(new[] { "CheckSerial", "CheckVID" }, rules.ConvertAll(r => r.Command));
+            Assert.Equal("2D84", rules[1].Value);
+
+            args = new object[] { "CheckSerial", null, null };
+            Assert.False((bool)checkRules.Invoke(null, args));
+            Assert.Equal(500, ((NetworkError)args[2]).ErrorCode);
+        }
+
+        [Fact]
+        public void PrinterLicenceFiles()
+        {
+            using (new Server("printer", 9100, "TSC-0042"))
+                Assert.Equal("TSC-0042", TscPrinter.GetEthernetSerialNumber("127.0.0.1"));
+            Assert.Equal("-1", TscPrinter.GetEthernetSerialNumber("127.0.0.1"));
+
+            var generator = new ECKeyPairGenerator();
+            generator.Init(new ECKeyGenerationParameters(X9ObjectIdentifiers.Prime256v1, new SecureRandom()));
+            var otherKey = generator.GenerateKeyPair().Private;
+            Assert.False(LicenseVerifier.CheckLicence(Encoding.UTF8.GetBytes(LicensingTests.LicenceXml("", DateTime.Now.AddYears(1), "TSC-0042", otherKey)), "TSC-0042"));
+            Assert.False(LicenseVerifier.CheckLicence(Encoding.UTF8.GetBytes(LicensingTests.LicenceXml("", DateTime.Now.AddYears(1), "TSC-0001", otherKey)), "TSC-0042"));
         }
     }
 }

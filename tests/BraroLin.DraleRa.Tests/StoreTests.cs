@@ -146,7 +146,7 @@ namespace BraroLin.DraleRa.Tests
                 db.Products.Add(new Product { Gtin = "04601234567890", Name = "Молоко", Multiplier = 6, TradeGtin = "14601234567897", Level = "1" });
                 db.SaveChanges();
             }
-            var product = ProductsService.GetProductByGtin("04601234567890", out string error);
+            Assert.Equal("Молоко", ProductsService.GetProductByGtin("04601234567890", out string error).Name);
             var dto = ProductDto.FromModelList(ProductsService.GetProducts(out error)).Single();
             Assert.Equal("04601234567890: Молоко", dto.DisplayName);
             Assert.Equal(6, dto.Multiplier);
@@ -154,7 +154,10 @@ namespace BraroLin.DraleRa.Tests
             Assert.True(ProductsService.ClearProducts(out error), error);
             Assert.Empty(ProductsService.GetProducts(out error));
         }
+    }
 
+    public class SecureHashTests
+    {
         [Fact]
         public void SecureHashOfStringAndFile()
         {
