@@ -90,6 +90,7 @@ namespace BraroLin.DraleRa.Tests
 
             Assert.False(new ApiProcessor("u", "p").Registration("u", "p", "m", out string inner));
             Assert.StartsWith("Внутренняя ошибка регистрации", inner);
+            Assert.False(new ApiProcessor("u", "p").Reset());
             var dead = new ApiProcessor("u", "p", "http://127.0.0.1", Server.FreePort().ToString());
             Assert.False(dead.Registration("u", "p", "m", out string refused));
             Assert.False(string.IsNullOrEmpty(refused));

@@ -40,6 +40,8 @@ namespace BraroLin.DraleRa.Tests
             Assert.Null(nle.GetUserById("x", out error));
             Assert.Equal(1, error.ErrorCode);
             Assert.False(nle.Reset());
+            nle.Requests = null;
+            Assert.False(nle.Reset());
         }
     }
 }
