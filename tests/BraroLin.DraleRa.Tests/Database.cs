@@ -24,11 +24,6 @@ namespace BraroLin.DraleRa.Tests
 
     public static class Database
     {
-        static Database()
-        {
-            WpfStandIn.Install();
-        }
-
         /// <summary>
         /// The file that the program's settings name (a plain file name in the working folder off Windows).
         /// </summary>

@@ -22,6 +22,10 @@ namespace BraroLin.DraleRa.Tests
         private static readonly string[] Referrers = { "LorvotiaLabel.exe", "DevExpress.dll", "System.Windows.Interactivity.dll" };
         private static readonly Dictionary<string, Assembly> Built = new Dictionary<string, Assembly>();
 
+        /// <summary>
+        /// Runs when the test assembly loads, before any test can touch a WPF type.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Install()
         {
             if (Type.GetType("Mono.Runtime") == null)
@@ -75,5 +79,16 @@ namespace BraroLin.DraleRa.Tests
             }
             return names;
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// The attribute that the compiler looks for; net48 does not define it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }
