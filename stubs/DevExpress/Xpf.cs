@@ -51,12 +51,6 @@ namespace DevExpress.Xpf.Bars
 {
     public class ItemClickEventArgs : RoutedEventArgs
     {
-        public BarItem Item { get; }
-
-        public ItemClickEventArgs(BarItem item)
-        {
-            Item = item;
-        }
     }
 
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
@@ -66,12 +60,10 @@ namespace DevExpress.Xpf.Bars
     {
         public object Content { get; set; }
 
-        public event ItemClickEventHandler ItemClick;
-
         /// <summary>
-        /// What the ribbon does when the item is clicked.
+        /// Raised by the ribbon when the item is clicked; the stand-in ribbon draws no items.
         /// </summary>
-        public void PerformClick() => ItemClick?.Invoke(this, new ItemClickEventArgs(this));
+        public event ItemClickEventHandler ItemClick;
     }
 
     public class BarButtonItem : BarItem { }
@@ -110,8 +102,6 @@ namespace DevExpress.Xpf.Ribbon
 
     public class RibbonPropertyChangedEventArgs : EventArgs
     {
-        public object OldValue { get; set; }
-        public object NewValue { get; set; }
     }
 
     public delegate void RibbonPropertyChangedEventHandler(object sender, RibbonPropertyChangedEventArgs e);
@@ -120,17 +110,10 @@ namespace DevExpress.Xpf.Ribbon
     {
         public List<RibbonPageCategoryBase> ActualCategories { get; } = new List<RibbonPageCategoryBase> { new RibbonPageCategoryBase() };
 
+        /// <summary>
+        /// Raised when another page is selected; the stand-in ribbon draws no pages to select.
+        /// </summary>
         public event RibbonPropertyChangedEventHandler SelectedPageChanged;
-
-        public RibbonPage SelectedPage => ActualCategories.SelectMany(c => c.ActualPages).FirstOrDefault(p => p.IsSelected);
-
-        public void SelectPage(RibbonPage page)
-        {
-            var old = SelectedPage;
-            foreach (var p in ActualCategories.SelectMany(c => c.ActualPages))
-                p.IsSelected = p == page;
-            SelectedPageChanged?.Invoke(this, new RibbonPropertyChangedEventArgs { OldValue = old, NewValue = page });
-        }
     }
 }
 
