@@ -178,7 +178,17 @@ namespace DevExpress.Xpf.Reports.UserDesigner
         public ReportDesigner()
         {
             Ribbon = new RibbonControlHost(this);
+            // A document opened before the designer is shown is reported once the designer is
+            // loaded, when its ribbon is in the visual tree.
+            Loaded += (sender, e) =>
+            {
+                if (!_loaded && ActiveDocument != null)
+                    OnActiveDocumentChanged(null, ActiveDocument);
+                _loaded = true;
+            };
         }
+
+        private bool _loaded;
 
         public ReportDesignerViewBase View
         {
@@ -197,9 +207,15 @@ namespace DevExpress.Xpf.Reports.UserDesigner
             {
                 var old = ActiveDocument;
                 SetValue(ActiveDocumentProperty, value);
-                _view?.OnActiveDocumentChanged(old, value);
-                ActiveDocumentChanged?.Invoke(this, new DependencyPropertyChangedEventArgs(ActiveDocumentProperty, old, value));
+                if (_loaded)
+                    OnActiveDocumentChanged(old, value);
             }
+        }
+
+        private void OnActiveDocumentChanged(ReportDesignerDocument old, ReportDesignerDocument document)
+        {
+            _view?.OnActiveDocumentChanged(old, document);
+            ActiveDocumentChanged?.Invoke(this, new DependencyPropertyChangedEventArgs(ActiveDocumentProperty, old, document));
         }
 
         public void OpenDocument(string fileName)
