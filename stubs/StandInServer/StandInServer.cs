@@ -246,16 +246,22 @@ namespace StandInServer
                 }
             }
 
+            // The print service takes a licence by SetLicense and reports it by GetLicenseOld; the
+            // central server by GetLicense. Both refuse every licence.
+            string licenceRoute = _role == "print" ? "/api/PrintService/GetLicenseOld" : "/api/PrintService/GetLicense";
+            if (method == "GET" && path == licenceRoute)
+            {
+                body = "Лицензия не установлена";
+                return 404;
+            }
+            if ((method == "PUT" && path == "/api/PrintService/PutLicense") || (_role == "print" && method == "POST" && path == "/api/PrintService/SetLicense"))
+            {
+                body = "Лицензия отклонена";
+                return 400;
+            }
+
             switch (method + " " + path)
             {
-                case "POST /api/PrintService/SetLicense":
-                case "PUT /api/PrintService/PutLicense":
-                    body = "Лицензия отклонена";
-                    return 400;
-                case "GET /api/PrintService/GetLicenseOld":
-                case "GET /api/PrintService/GetLicense":
-                    body = "Лицензия не установлена";
-                    return 404;
                 case "POST /api/PrintService/GetLicenseRequest":
                     body = Json(new { licenseRequest = Convert.ToBase64String(Encoding.UTF8.GetBytes(JObject.Parse(text).ToString(Formatting.None))) });
                     return 200;
