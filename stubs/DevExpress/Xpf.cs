@@ -168,7 +168,7 @@ namespace DevExpress.Xpf.Reports.UserDesigner
         private ReportDesignerViewBase _view;
 
         public ObservableCollection<object> RibbonCustomizationActions { get; } = new ObservableCollection<object>();
-        public RibbonControlHost Ribbon { get; }
+        private readonly DevExpress.Xpf.Ribbon.RibbonControl _ribbon = new DevExpress.Xpf.Ribbon.RibbonControl();
         public ReportDesignerCommands Commands { get; set; }
         public DataSourceWizardSettings DataSourceWizardSettings { get; } = new DataSourceWizardSettings();
         public bool ShowPreviewTab { get; set; }
@@ -177,7 +177,13 @@ namespace DevExpress.Xpf.Reports.UserDesigner
 
         public ReportDesigner()
         {
-            Ribbon = new RibbonControlHost(this);
+            // The pages that AddAction customizations bring in go into the ribbon's first category.
+            RibbonCustomizationActions.CollectionChanged += (s, e) =>
+            {
+                foreach (var action in e.NewItems.OfType<DevExpress.Xpf.Bars.AddAction>())
+                    if (action.Element is DevExpress.Xpf.Ribbon.RibbonPage page)
+                        _ribbon.ActualCategories[0].ActualPages.Add(page);
+            };
             // A document opened before the designer is shown is reported once the designer is
             // loaded, when its ribbon is in the visual tree.
             Loaded += (sender, e) =>
@@ -196,7 +202,7 @@ namespace DevExpress.Xpf.Reports.UserDesigner
             set
             {
                 _view = value;
-                Content = new StackPanel { Children = { Ribbon.Control, value } };
+                Content = new StackPanel { Children = { _ribbon, value } };
             }
         }
 
@@ -228,25 +234,6 @@ namespace DevExpress.Xpf.Reports.UserDesigner
         public void NewDocument()
         {
             ActiveDocument = new ReportDesignerDocument(new XtraReport());
-        }
-    }
-
-    /// <summary>
-    /// The designer's ribbon: its first category holds the pages that AddAction customizations
-    /// bring in.
-    /// </summary>
-    public class RibbonControlHost
-    {
-        public DevExpress.Xpf.Ribbon.RibbonControl Control { get; } = new DevExpress.Xpf.Ribbon.RibbonControl();
-
-        internal RibbonControlHost(ReportDesigner designer)
-        {
-            designer.RibbonCustomizationActions.CollectionChanged += (s, e) =>
-            {
-                foreach (var action in e.NewItems.OfType<DevExpress.Xpf.Bars.AddAction>())
-                    if (action.Element is DevExpress.Xpf.Ribbon.RibbonPage page)
-                        Control.ActualCategories[0].ActualPages.Add(page);
-            };
         }
     }
 }
