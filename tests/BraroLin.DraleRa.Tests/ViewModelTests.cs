@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Input;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services;
 using BraroLin.DraleRa.LorvotiaLabelPrinting.Model;
@@ -39,6 +43,38 @@ namespace BraroLin.DraleRa.Tests
             var saved = JsonConvert.DeserializeObject<LicenseCustomer>(RegistersService.GetRegisterValueByName("CompanyInfo", out _).DecodeBase64());
             Assert.Equal("ООО Лютик", saved.CompanyName);
             Assert.Equal("7700000001", saved.CompanyINN);
+        }
+
+        [DatabaseFact]
+        public void ImportStoresNomenclature()
+        {
+            Database.Fresh();
+            using (var db = new WelvaRia.DataBase.CsmDatabaseContext())
+            {
+                db.Products.Add(new WelvaRia.DataBase.Model.Entities.Product { Gtin = "04601234567890", Name = "Старое имя" });
+                db.SaveChanges();
+            }
+            var type = typeof(BraroLin.DraleRa.WelvaRia.View.MainWindow).Assembly.GetType("BraroLin.DraleRa.WelvaRia.ViewModel.ImportViewModel");
+            Func<string, object> import = path =>
+            {
+                object viewModel = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new object[] { null, 0 }, null);
+                type.GetProperty("FilePath").SetValue(viewModel, path);
+                // The message shown after the import cannot show under Mono.
+                try { ((ICommand)type.GetProperty("OkCommand").GetValue(viewModel)).Execute(null); }
+                catch (Exception) { }
+                return viewModel;
+            };
+
+            import(Path.GetFullPath("missing-nomenclature.csv"));
+            Assert.Equal("Старое имя", WelvaRia.DataBase.Services.ProductsService.GetProducts(out _).Single().Name);
+
+            string file = Path.GetFullPath("nomenclature.csv");
+            File.WriteAllText(file, "GTIN;Наименование товара;Страна\r\n04601234567890;Молоко;Россия\r\n04601234567891;Кефир;Беларусь\r\n");
+            var shown = (IEnumerable<WelvaRia.DataBase.Model.Dto.ProductDto>)type.GetProperty("ImportProducts").GetValue(import(file));
+
+            var products = WelvaRia.DataBase.Services.ProductsService.GetProducts(out _).OrderBy(p => p.Gtin).Select(p => p.Gtin + " " + p.Name);
+            Assert.Equal(new[] { "04601234567890 Молоко", "04601234567891 Кефир" }, products);
+            Assert.Equal(new[] { "Все продукты", "Молоко", "Кефир" }, shown.Select(p => p.Name).ToArray());
         }
 
         [Fact]

@@ -209,6 +209,12 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
                             newNomenclatureItems.Add(record);
                         }
 
+                        // Each row read is stored as a product before the message; a failure takes the error path.
+                        if (!DataBase.Services.ProductsService.SaveProducts(newNomenclatureItems.OfType<Model.Entities.ClientNomenclatureBase>()
+                            .Select(item => new DataBase.Model.Entities.Product { Gtin = item.Gtin, Name = item.ProductName }), out string serviceError))
+                            throw new InvalidOperationException(serviceError);
+                        LoadGtins();
+
                         Utils.ShowInfoMessage("Импорт справочника номенклатуры из файла " + FilePath + " успешно завершен", "Информация");
                         _log.Info("Импорт справочника номенклатуры из файла " + FilePath + " успешно завершен");
                     }

@@ -49,6 +49,34 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
 
 
         /// <summary>
+        /// A product with a new Gtin is added and a stored one gets the new name, all in one
+        /// SaveChanges.
+        /// </summary>
+        public static bool SaveProducts(IEnumerable<Product> products, out string serviceError)
+        {
+            try
+            {
+                var dataContext = new CsmDatabaseContext();
+                foreach (var product in products)
+                {
+                    var stored = dataContext.Products.Find(product.Gtin);
+                    if (stored == null)
+                        dataContext.Products.Add(product);
+                    else
+                        stored.Name = product.Name;
+                }
+                dataContext.SaveChanges();
+                serviceError = "Success";
+                return true;
+            }
+            catch (Exception e)
+            {
+                serviceError = e.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Every product is loaded and deleted in one SaveChanges, so either all rows go or, on
         /// failure, none do.
         /// </summary>
