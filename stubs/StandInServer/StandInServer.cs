@@ -222,8 +222,10 @@ namespace StandInServer
                 return 200;
             }
 
+            // The clients send a token as a bearer, and in a "clientToken" header on a raw GET.
             string authorization = request.Headers["Authorization"] ?? "";
-            if (!authorization.StartsWith("Bearer ") || !_tokens.Contains(authorization.Substring("Bearer ".Length)))
+            string token = authorization.StartsWith("Bearer ") ? authorization.Substring("Bearer ".Length) : request.Headers["clientToken"];
+            if (token == null || !_tokens.Contains(token))
             {
                 body = "Требуется авторизация";
                 return 401;

@@ -58,6 +58,14 @@ namespace BraroLin.DraleRa.Tests
         }
 
         [Fact]
+        public void RawGetCarriesToken()
+        {
+            Assert.Equal("Требуется авторизация", _api.SendGetRequest("api/PrintService/GetVersion"));
+            Assert.Equal(0, _api.Login().Error.ErrorCode);
+            Assert.Contains("\"version\"", _api.SendGetRequest("api/PrintService/GetVersion"));
+        }
+
+        [Fact]
         public void HostInfoVersionAndLicenceCalls()
         {
             Assert.True(_api.UpdateServicePrinters("[{\"printerName\":\"TSC TE200\",\"isLicensed\":true}]", out var printersError), printersError.Error);

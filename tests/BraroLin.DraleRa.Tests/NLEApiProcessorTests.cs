@@ -29,6 +29,7 @@ namespace BraroLin.DraleRa.Tests
             var template = nle.GetAllTemplates(out error).Single();
             Assert.Equal("Паллета", template.TemplateName);
             Assert.Equal("База данных", template.TemplateTypeName);
+            Assert.Contains("Паллета", nle.SendGetRequest("/Template/Templates"));
         }
 
         [Fact]
