@@ -63,7 +63,14 @@ namespace BraroLin.DraleRa.Tests
             string thumbprint = new X509Certificate2(cert).Thumbprint;
             File.WriteAllText(Path.Combine(folder, thumbprint + ".pem"), File.ReadAllText(cert) + File.ReadAllText(key));
 
-            var provider = new CryptoProvider { Name = "Crypto-Pro GOST R 34.10-2012 Cryptographic Service Provider", ImagePath = Path.Combine(folder, "cpcsp.dll") };
+            // The provider is taken as listed, its name in lower case under Mono.
+            const string name = "Crypto-Pro GOST R 34.10-2012 Cryptographic Service Provider";
+            using (var root = Registry.LocalMachine.CreateSubKey(ProvidersKey))
+            using (var entry = root.CreateSubKey(name))
+                entry.SetValue("Image Path", Path.Combine(folder, "cpcsp.dll"));
+            CryptoProvider provider;
+            try { provider = Cryptography.GetCryptoProviders().Single(p => p.ImagePath == Path.Combine(folder, "cpcsp.dll")); }
+            finally { Registry.LocalMachine.DeleteSubKeyTree(ProvidersKey + "\\" + name); }
             string signature = Cryptography.SignString(provider, new Certificate { Thumbprint = thumbprint }, "1234", "подписываемые данные", detached);
 
             string signatureFile = Path.GetTempFileName(), contentFile = Path.GetTempFileName();

@@ -144,8 +144,9 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
                 return null;
             }
             // Signing is supported only through a provider whose registry name contains
-            // "Crypto-Pro", because the arguments are csptest-specific.
-            if (!cryptoProvider.Name.Contains("Crypto-Pro"))
+            // "Crypto-Pro" in any case (registry names are case-insensitive), because the
+            // arguments are csptest-specific.
+            if (cryptoProvider.Name.IndexOf("Crypto-Pro", StringComparison.OrdinalIgnoreCase) < 0)
             {
                 _log.Debug("Криптопровайдер не Крипто ПРО! Возвращаем null.");
                 return null;
@@ -228,7 +229,7 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
                 _log.Debug("Криптопровайдер или сертификат не передан в метод.");
                 return null;
             }
-            if (!cryptoProvider.Name.Contains("Crypto-Pro"))
+            if (cryptoProvider.Name.IndexOf("Crypto-Pro", StringComparison.OrdinalIgnoreCase) < 0)
             {
                 _log.Debug("Криптопровайдер не Крипто ПРО! Возвращаем null.");
                 return null;
