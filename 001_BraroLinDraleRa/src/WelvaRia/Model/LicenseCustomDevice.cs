@@ -1,7 +1,7 @@
+using BraroLin.DraleRa.LorvotiaLabelPrinting.Util;
 using DeviceId;
 using Newtonsoft.Json;
 using System;
-using System.Text;
 
 namespace BraroLin.DraleRa.WelvaRia.Model
 {
@@ -34,7 +34,7 @@ namespace BraroLin.DraleRa.WelvaRia.Model
                 IsDemo = isDemo,
                 PurchaseCode = purchaseCode
             };
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(request)));
+            return JsonConvert.SerializeObject(request).EncodeBase64();
         }
     }
 }
