@@ -700,6 +700,8 @@ namespace BraroLin.DraleRa.NetworkConnector
                 _log.Debug($">>>Отправка GET-запроса {subRequest}");
                 var response = Networking.SendGetRequest(Requests.GetRequest(subRequest), HttpHeaders);
                 _log.Debug($"<<<Ответ получен");
+                if (response.GlobalError.ErrorCode != 0)
+                    return "Ошибка: " + response.GlobalError.Error;
                 return response.Body;
             }
             catch (Exception ex)

@@ -830,8 +830,9 @@ namespace BraroLin.DraleRa.NetworkConnector
                 // have set Token.
                 NetworkingResponse response = Networking.SendGetRequest(Requests.GetRequest(subRequest), HttpHeaders);
                 _log.Debug("<<<Ответ получен");
-                // The transport's error code is not checked, so a failed request returns whatever
-                // body came back, possibly null.
+                // A transport error comes back with the same "Ошибка: " prefix as an exception.
+                if (response.GlobalError.ErrorCode != 0)
+                    return "Ошибка: " + response.GlobalError.Error;
                 return response.Body;
             }
             catch (Exception ex)

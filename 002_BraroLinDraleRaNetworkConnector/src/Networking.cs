@@ -8,6 +8,7 @@ using System.Text;
 using log4net;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace BraroLin.DraleRa.NetworkConnector
 {
@@ -44,7 +45,7 @@ namespace BraroLin.DraleRa.NetworkConnector
 
 	            content = requestData;
 
-	            _log.Debug($">>>Отправка {method}-запроса (адрес: {url}, заголовки: {httpHeadersString}, данные: {content})");
+	            _log.Debug($">>>Отправка {method}-запроса (адрес: {HidePasswords(url)}, заголовки: {httpHeadersString}, данные: {HidePasswords(content)})");
 
 	            if (!string.IsNullOrEmpty(requestData))
 	            {
@@ -124,7 +125,7 @@ namespace BraroLin.DraleRa.NetworkConnector
 
                 var content = requestData;
 
-                _log.Debug($">>>Отправка {method}-запроса (адрес: {url}, заголовки: {httpHeadersString}, данные: {content})");
+                _log.Debug($">>>Отправка {method}-запроса (адрес: {HidePasswords(url)}, заголовки: {httpHeadersString}, данные: {HidePasswords(content)})");
 
                 if (!string.IsNullOrEmpty(requestData))
                 {
@@ -165,6 +166,12 @@ namespace BraroLin.DraleRa.NetworkConnector
                 throw;
             }
         }
+
+        /// <summary>
+        /// Пароли (поля JSON "...password" и параметр адреса pwd) в журнал не пишутся.
+        /// </summary>
+        private static string HidePasswords(string text) => text == null ? null :
+            Regex.Replace(Regex.Replace(text, "(\"\\w*password\"\\s*:\\s*\")(?:\\\\.|[^\"\\\\])*", "$1***", RegexOptions.IgnoreCase), "([?&]pwd=)[^&]*", "$1***");
 
         public static NetworkingResponse SendGetRequest(string url, Dictionary<string, string> httpHeaders = null)
         {
@@ -330,9 +337,6 @@ namespace BraroLin.DraleRa.NetworkConnector
 					if (localString.Contains("\"")) {
 						localString = localString.Replace("\"", "\\\"");
 					}
-					if (localString.Contains("'")) {
-						localString = localString.Replace("'", "\\'");
-					}
 					curlExeParameters.Append("\"" + localString + "\"");
 				}
 				// Add a space after the parameter
@@ -352,8 +356,14 @@ namespace BraroLin.DraleRa.NetworkConnector
 			};
 			using (process) {
 				process.Start();
-				process.WaitForExit(timeoutInSeconds * 1000);
-				string result = process.StandardOutput.ReadToEnd();
+				// Both streams are read while curl runs, so a full pipe cannot stall it; a curl that
+				// outlasts the timeout is killed.
+				var output = process.StandardOutput.ReadToEndAsync();
+				process.StandardError.ReadToEndAsync();
+				if (!process.WaitForExit(timeoutInSeconds * 1000)) {
+					process.Kill();
+				}
+				string result = output.Result;
 				return result;
 			}
 		}

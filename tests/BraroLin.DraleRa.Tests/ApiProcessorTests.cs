@@ -2,6 +2,10 @@ using System;
 using System.Linq;
 using System.Text;
 using BraroLin.DraleRa.NetworkConnector;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Repository.Hierarchy;
 using StandInServer;
 using Xunit;
 
@@ -58,9 +62,28 @@ namespace BraroLin.DraleRa.Tests
         }
 
         [Fact]
+        public void PasswordsStayOutOfDebugLog()
+        {
+            var appender = new MemoryAppender();
+            BasicConfigurator.Configure(appender);
+            try
+            {
+                Assert.True(_api.Registration("operator", "pw-42", "master", out string error), error);
+                Assert.Equal(0, _api.Login().Error.ErrorCode);
+            }
+            finally
+            {
+                ((Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(appender);
+            }
+            var messages = appender.GetEvents().Select(e => e.RenderedMessage).ToList();
+            Assert.Contains(messages, m => m.Contains("Login"));
+            Assert.DoesNotContain(messages, m => m.Contains("pw-42"));
+        }
+
+        [Fact]
         public void RawGetCarriesToken()
         {
-            Assert.Equal("Требуется авторизация", _api.SendGetRequest("api/PrintService/GetVersion"));
+            Assert.Equal("Ошибка: Требуется авторизация", _api.SendGetRequest("api/PrintService/GetVersion"));
             Assert.Equal(0, _api.Login().Error.ErrorCode);
             Assert.Contains("\"version\"", _api.SendGetRequest("api/PrintService/GetVersion"));
         }

@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
 using BraroLin.DraleRa.NetworkConnector;
 using BraroLin.DraleRa.NetworkConnector.Cryptography;
 using Microsoft.Win32;
@@ -83,6 +86,29 @@ namespace BraroLin.DraleRa.Tests
         }
 
         [Fact]
+        public void SigningWithNoisyToolEndsAndLeavesNoTempFiles()
+        {
+            // A csptest.exe that writes much to standard error, notes its -in and -out files and signs nothing.
+            string folder = Path.Combine(Directory.GetCurrentDirectory(), "noisy");
+            Directory.CreateDirectory(folder);
+            string tool = Path.Combine(folder, "csptest.exe");
+            File.WriteAllText(tool, "#!/bin/sh\nprintf '%s\\n%s\\n' \"$4\" \"$6\" > \"$(dirname \"$0\")/files\"\nhead -c 200000 /dev/zero | tr '\\0' x >&2\n");
+            Run("chmod", $"+x \"{tool}\"");
+            var provider = new CryptoProvider { Name = "Crypto-Pro GOST", ImagePath = Path.Combine(folder, "cpcsp.dll") };
+            var certificate = new Certificate { Thumbprint = "00" };
+            string data = Path.Combine(folder, "data.txt");
+            File.WriteAllText(data, "x");
+
+            Assert.True(Task.Run(() => Assert.ThrowsAny<Exception>(() => Cryptography.SignString(provider, certificate, "", "x"))).Wait(30000));
+            Assert.All(File.ReadAllLines(Path.Combine(folder, "files")), file => Assert.False(File.Exists(file), file));
+            Assert.True(Task.Run(() => Assert.ThrowsAny<Exception>(() => Cryptography.SignFile(provider, certificate, "", data))).Wait(30000));
+            string[] files = File.ReadAllLines(Path.Combine(folder, "files"));
+            Assert.Equal(data, files[0]);
+            Assert.True(File.Exists(data));
+            Assert.False(File.Exists(files[1]));
+        }
+
+        [Fact]
         public void CurlCommandRunsThroughCurlExe()
         {
             using (var server = new Server("licence", Server.FreePort()))
@@ -92,6 +118,19 @@ namespace BraroLin.DraleRa.Tests
                 Assert.Contains("3.4", answer);
             }
             Assert.Equal("", Networking.ExecuteCurl(""));
+            // An apostrophe escaped inside a quoted argument reaches curl as an apostrophe.
+            string copy = Path.GetFullPath("O'Brien.txt");
+            File.Delete(copy);
+            Networking.ExecuteCurl($"curl 'file://{typeof(Networking).Assembly.Location}' -o '{copy.Replace("'", "\\'")}'");
+            Assert.True(File.Exists(copy));
+
+            // Much output on standard error, or a transfer that outlasts the timeout, still ends the call.
+            string failures = "curl " + string.Join(" ", Enumerable.Range(0, 2000).Select(i => "file:///nonexistent/" + i));
+            Assert.True(Task.Run(() => Networking.ExecuteCurl(failures)).Wait(30000));
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            Assert.True(Task.Run(() => Networking.ExecuteCurl($"curl http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/", 1)).Wait(30000));
+            silent.Stop();
         }
     }
 }

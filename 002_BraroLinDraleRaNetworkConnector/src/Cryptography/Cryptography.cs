@@ -59,6 +59,7 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
 
                 // Путь к csptest.exe берем из значения "Image Path" ключа записи криптопровайдера
                 string provImagePath = Convert.ToString(providerKey.GetValue("Image Path"));
+                providerKey.Close();
                 if (string.IsNullOrEmpty(provImagePath))
                     continue;
 
@@ -71,6 +72,7 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
 
                 result.Add(new CryptoProvider { Name = provName, ImagePath = provImagePath });
             }
+            defaultProviders.Close();
 
             return result;
         }
@@ -151,7 +153,7 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
                 _log.Debug("Криптопровайдер не Крипто ПРО! Возвращаем null.");
                 return null;
             }
-            // Both temp files are created empty by GetTempFileName and are not deleted afterwards.
+            // Both temp files are created empty by GetTempFileName and deleted once the signature is read.
             string tempFileIn = System.IO.Path.GetTempFileName();
             string tempFileOut = System.IO.Path.GetTempFileName();
             File.WriteAllText(tempFileIn, input);
@@ -185,18 +187,21 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
             _log.Debug("Вызов криптопровайдера (" + cryptoProprocess.StartInfo.FileName + ") с параметрами " + cryptoProprocess.StartInfo.Arguments.Replace(passwordArgument, "-password \"***\" "));
             
             cryptoProprocess.Start();
-            // Output is read only after exit. Very large stdout or stderr could fill the pipe
-            // buffer before the process exits.
+            // stdout and stderr are read while the process runs, so a full pipe cannot stall it.
+            var outTask = cryptoProprocess.StandardOutput.ReadToEndAsync();
+            var errTask = cryptoProprocess.StandardError.ReadToEndAsync();
             cryptoProprocess.WaitForExit();
 
             // Signature base64 is joined into one line by stripping CRLF.
             string output = File.ReadAllText(tempFileOut)?.Replace("\r\n", "");
+            File.Delete(tempFileIn);
+            File.Delete(tempFileOut);
 
             using (StreamReader outputReader = cryptoProprocess.StandardOutput)
             using (StreamReader errReader = cryptoProprocess.StandardError)
             {
-                string outStr = outputReader.ReadToEnd();
-                string errStr = errReader.ReadToEnd();
+                string outStr = outTask.Result;
+                string errStr = errTask.Result;
                 _log.Debug(string.Format("Результат вызова криптопровайдера:\r\n" +
                     "Код возврата: {0}.\r\n" +
                     "Возвращаемые данные: {1}.\r\n" +
@@ -258,15 +263,18 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
             _log.Debug("Вызов криптопровайдера (" + cryptoProprocess.StartInfo.FileName + ") с параметрами " + cryptoProprocess.StartInfo.Arguments.Replace(passwordArgument, "-password \"***\" "));
 
             cryptoProprocess.Start();
+            var outTask = cryptoProprocess.StandardOutput.ReadToEndAsync();
+            var errTask = cryptoProprocess.StandardError.ReadToEndAsync();
             cryptoProprocess.WaitForExit();
 
             string output = File.ReadAllText(tempFileOut)?.Replace("\r\n", "");
+            File.Delete(tempFileOut);
 
             using (StreamReader outputReader = cryptoProprocess.StandardOutput)
             using (StreamReader errReader = cryptoProprocess.StandardError)
             {
-                string outStr = outputReader.ReadToEnd();
-                string errStr = errReader.ReadToEnd();
+                string outStr = outTask.Result;
+                string errStr = errTask.Result;
                 _log.Debug(string.Format("Результат вызова криптопровайдера:\r\n" +
                     "Код возврата: {0}.\r\n" +
                     "Возвращаемые данные: {1}.\r\n" +

@@ -103,7 +103,8 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
             foreach(GS1.Element el in GS1.Parse(barcode))
             {
                 // Non-short-circuit '|' is harmless here because both sides are plain comparisons.
-                if (el.AICode.Equals("01") | el.AICode.Equals("21"))
+                // An element read without a known AI has no code and is skipped.
+                if ("01".Equals(el.AICode) | "21".Equals(el.AICode))
                 {
                     ret += el.AICode.ToString() + el.Value.ToString();
                 }
@@ -173,6 +174,7 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
                 else
                 {
                     _elements.RemoveAll(delegate(Element x) { return x.AI == ai; });
+                    _text = null;
                 }
             }
         }
@@ -197,6 +199,7 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
                 else
                 {
                     _elements.RemoveAll(delegate(Element x) { return x.AICode == aiCode; });
+                    _text = null;
                 }
             }
         }
@@ -206,8 +209,8 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
         #region Methods
 
         /// <summary>
-        /// The rendered text is cached. Every AddElement clears it so that the next call rebuilds
-        /// it.
+        /// The rendered text is cached. Every AddElement and every removal through an indexer clears
+        /// it so that the next call rebuilds it.
         /// </summary>
         public override string ToString()
         {
@@ -457,6 +460,12 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
                                     ai.AICode);
                             return false;
                         }
+
+                        if (!char.IsDigit(aiCode[aiCode.Length - 1]))
+                        {
+                            errorMessage = string.Format("Некорректный AI {0}.", aiCode);
+                            return false;
+                        }
                     }
                     else
                     {
@@ -476,10 +485,6 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
                         }
                     }
                 }
-
-                // Removal happens before the length checks. If a length check then fails, the old
-                // value is already gone.
-                _elements.RemoveAll(delegate (Element x) { return x.AICode == aiCode; });
             }
 
             if (ai != null)
@@ -499,6 +504,13 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
                             aiCode, value.Length, ai.MaxDataLength);
                     return false;
                 }
+            }
+
+            // The old element with this code goes only after the new value has passed the length
+            // checks.
+            if (aiCode != null)
+            {
+                _elements.RemoveAll(delegate (Element x) { return x.AICode == aiCode; });
             }
 
             // Inserts before the first known AI that compares greater. Unknown-AI elements never
