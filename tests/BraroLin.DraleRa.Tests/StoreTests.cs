@@ -48,6 +48,15 @@ namespace BraroLin.DraleRa.Tests
             Assert.Equal("request", RegistersService.GetRegisterValueByName("NewLicenseRequest", out _));
             Assert.Null(RegistersService.GetLicenseRequest(out error));
             Assert.Equal("Success", error);
+
+            // Without its row the server settings are not stored, and that is reported.
+            using (var db = new CsmDatabaseContext())
+            {
+                db.Registers.Remove(db.Registers.Single(r => r.Name == "NLEInfo"));
+                db.SaveChanges();
+            }
+            Assert.False(RegistersService.SetServerInfo(new NLEServerInfo { User = "u" }, out netError));
+            Assert.Equal(1, netError.ErrorCode);
         }
 
         [DatabaseFact]
@@ -134,6 +143,10 @@ namespace BraroLin.DraleRa.Tests
             Assert.False(PartnersService.RemovePartner(reread, out error));
             Assert.Equal("Failure", error);
             PartnersService.SavePartner(new Partner { PartnerId = "p2" }, out error);
+            // A partner already stored fails; the rest of the list is still saved.
+            Assert.False(PartnersService.SavePartners(new[] { new Partner { PartnerId = "p2" }, new Partner { PartnerId = "p3" } }.ToList(), false, out error));
+            Assert.NotEqual("Success", error);
+            Assert.Equal(2, PartnersService.GetPartners(out _).Count);
             Assert.True(PartnersService.ClearPartners(out error), error);
             Assert.Empty(PartnersService.GetPartners(out error));
         }
@@ -151,6 +164,11 @@ namespace BraroLin.DraleRa.Tests
             Assert.Equal("04601234567890: Молоко", dto.DisplayName);
             Assert.Equal(6, dto.Multiplier);
             Assert.Null(ProductDto.FromModel(ProductsService.GetProductByGtin("0", out error)));
+            // A code keeps its order, report and shift data through its DTO and back.
+            var code = new Code { MarkingCodeId = "c1", OrderId = "o1", PrintReportId = "r1", ShiftNumber = "s1", CodeNumberInShift = 7, UpdId = "u1" };
+            var back = CodeDto.ToModelList(CodeDto.FromModelList(new[] { code }.ToList())).Single();
+            Assert.Equal(new object[] { "o1", "r1", "s1", 7, "u1" }, new object[] { back.OrderId, back.PrintReportId, back.ShiftNumber, back.CodeNumberInShift, back.UpdId });
+            Assert.Equal("Статус не определен", new Order().StatusName);
             Assert.True(ProductsService.ClearProducts(out error), error);
             Assert.Empty(ProductsService.GetProducts(out error));
         }

@@ -172,9 +172,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
             {
                 var fileName = SelectedOpenTemplate.TemplateName;
                 var filePath = TemplateFilePath(fileName);
-                StreamWriter sw = new StreamWriter(filePath);
-                sw.Write(SelectedOpenTemplate.TemplateBody.DecodeBase64());
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(filePath))
+                    sw.Write(SelectedOpenTemplate.TemplateBody.DecodeBase64());
 
                 // Loading and re-saving the layout puts the template id into Bookmark, so the
                 // document the designer opens carries its id. The old file is deleted first so the
@@ -209,9 +208,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 SelectedOpenTemplate = OpenTemplates.Where(t => t.TemplateId == templateId).FirstOrDefault();
                 string fileName = SelectedOpenTemplate.TemplateName;
                 string filePath = TemplateFilePath(fileName);
-                StreamWriter sw = new StreamWriter(filePath);
-                sw.Write(SelectedOpenTemplate.TemplateBody.DecodeBase64());
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(filePath))
+                    sw.Write(SelectedOpenTemplate.TemplateBody.DecodeBase64());
                 // OpenDocument reads the file before it is deleted. Name and id are then set on
                 // the designer's report rather than in the file.
                 _designer.OpenDocument(filePath);
@@ -252,15 +250,24 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
         {
             try
             {
-                // Reloading afterwards moves the selection to the first remaining template.
-                TemplateService.RemoveTemplateById(SelectedOpenTemplate.TemplateId, out NetworkError error2);
+                // The template is removed where the list comes from: the server when connected,
+                // else the local database. Reloading afterwards moves the selection to the first
+                // remaining template.
+                string removeError = null;
+                NetworkError error2 = null;
+                bool removed = IsLocalMode
+                    ? TemplateService.RemoveTemplateById(SelectedOpenTemplate.TemplateId, out error2)
+                    : _apiProcessor.RemoveTemplate(SelectedOpenTemplate.TemplateId, out removeError);
+                if (!removed)
+                    Utils.ShowErrorMessage("Ошибка удаления шаблона! " + (removeError ?? error2.Error), "Ошибка");
 
                 LoadOpenTemplates();
                 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Utils.ShowErrorMessage("Ошибка удаления шаблона! " + ex.Message, "Ошибка");
+                _log.Error("Ошибка удаления шаблона! " + ex.Message);
             }
 
         }
@@ -321,9 +328,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                     error.Error = "Шаблон не выбран";
                     return "";
                 }
-                StreamWriter sw = new StreamWriter(@"c:\ProgramData\dorromex\NLPrintService\TempReports\" + sessionId + @".repx");
-                sw.Write(SelectedOpenTemplate.TemplateBody.DecodeBase64());
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(@"c:\ProgramData\dorromex\NLPrintService\TempReports\" + sessionId + @".repx"))
+                    sw.Write(SelectedOpenTemplate.TemplateBody.DecodeBase64());
 
                 DemoStickersReport = new DevExpress.XtraReports.UI.XtraReport();
                 DemoStickersReport.LoadLayoutFromXml(@"c:\ProgramData\dorromex\NLPrintService\TempReports\" + sessionId + @".repx");

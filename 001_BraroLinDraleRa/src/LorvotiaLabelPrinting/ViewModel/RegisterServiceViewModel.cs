@@ -76,7 +76,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
 
                 var service_user = RegisterApiProcessor.User;
                 var service_password = RegisterApiProcessor.Password;
-                var service_host = ServiceHost.ToUpper().Contains("HTTP://")?ServiceHost:"HTTP://"+ ServiceHost;
+                var service_host = ServiceHost.ToUpper().Contains("://")?ServiceHost:"HTTP://"+ ServiceHost;
                 var service_port = ServicePort;
                 var ClientName = System.Environment.MachineName;
                 // The request provider must point at the new host and port before Registration is
@@ -88,7 +88,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 {
                     Utils.ShowInfoMessage("Сервис " + service_host + ":" + service_port + " успешно зарегистрирован", "Регистрация");
 
-                    ApiServicesService.AddService(service_host, service_port, out message);
+                    if (!ApiServicesService.AddService(service_host, service_port, out message))
+                        Utils.ShowErrorMessage("Ошибка сохранения сервиса: " + message, "Регистрация");
 
                 } else
                 {
@@ -98,6 +99,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
             }
             catch (Exception ex)
             {
+                _log.Error("Ошибка регистрации сервиса", ex);
+                Utils.ShowErrorMessage("Ошибка: " + ex.Message, "Регистрация");
                 return;
             }
             finally

@@ -58,8 +58,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
         }
 
         /// <summary>
-        /// The window closes only when SaveMapping succeeds. On failure it stays open and the error
-        /// goes to the console only. MappingName is passed as typed, including null or empty.
+        /// The window closes only when SaveMapping succeeds. On failure it stays open, and the error
+        /// is logged and shown. MappingName is passed as typed, including null or empty.
         /// </summary>
         private void OnSaveMapping()
         {
@@ -68,9 +68,11 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 _model.SaveMapping(this.MappingName);
                 Close(true);
             }
-            catch
+            catch (Exception e)
             {
                 Console.WriteLine("Ошибка импорта данных");
+                _log.Error("Ошибка сохранения сопоставления", e);
+                Utils.ShowErrorMessage("Ошибка сохранения сопоставления: " + e.Message, "Ошибка");
             }
         }
 

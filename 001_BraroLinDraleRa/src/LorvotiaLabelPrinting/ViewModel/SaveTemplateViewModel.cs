@@ -181,6 +181,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                     Directory.CreateDirectory(imageDir);
                 }
 
+                // The scripts still refer to the report by the name it had before this save.
+                string previousReportName = _designer.ActiveDocument.Report.Name;
                 _designer.ActiveDocument.Report.Bookmark = myGuid;// Присвоили временное имя
                 _designer.ActiveDocument.Report.DisplayName = TemplateName;
                 _designer.ActiveDocument.Report.Name = TemplateName;
@@ -256,8 +258,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 templateBody = tempRead1.ReadToEnd();
                 tempRead1.Close();
                 templateBody = templateBody.Replace("Name=\"" + _designer.ActiveDocument.Report.Name + "\"", "Name=\"" + TemplateName + "\"");
-                templateBody = templateBody.Replace(((DevExpress.XtraReports.UI.XRControl)_designer.ActiveDocument.Report).Name + ".GetCurrentColumnValue", TemplateName + ".GetCurrentColumnValue");
-                templateBody = templateBody.Replace(((DevExpress.XtraReports.UI.XRControl)_designer.ActiveDocument.Report).Name + "_BeforePrint", TemplateName + "_BeforePrint");
+                templateBody = templateBody.Replace(previousReportName + ".GetCurrentColumnValue", TemplateName + ".GetCurrentColumnValue");
+                templateBody = templateBody.Replace(previousReportName + "_BeforePrint", TemplateName + "_BeforePrint");
 
                 string templateBase64 = templateBody.EncodeBase64();
                 _log.Info("Prepead to save in storage OK!");
@@ -302,11 +304,10 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                     else
                     {
                         Utils.ShowInfoMessage("Шаблон " + TemplateName + " отправлен в хранилище.", "Информация");
+                        // The active template id is set only for a template the server stored.
+                        RegistersService.SetRegisterValueByName("ActiveTemplateId", myGuid, out var gg);
                     }
                    
-                    // The active template id is set whatever the server returned, including after
-                    // the error message above.
-                    RegistersService.SetRegisterValueByName("ActiveTemplateId", myGuid, out var gg);
                     _designer.ActiveDocument.Report.DisplayName = TemplateName;
                     _designer.ActiveDocument.Report.Name = TemplateName;
 

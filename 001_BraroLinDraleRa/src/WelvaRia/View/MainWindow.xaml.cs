@@ -154,11 +154,15 @@ namespace BraroLin.DraleRa.WelvaRia.View
             var temp = LayoutTreeHelper.GetVisualChildren(this.reportDesigner).OfType<RibbonControl>();
             // First() throws if the designer has no ribbon in its visual tree yet.
             var c = temp.First<RibbonControl>();
+            // The ribbon and the designer stay the same across documents, so their handlers are
+            // attached once.
+            c.SelectedPageChanged -= OnSelectedPageChanged;
             c.SelectedPageChanged += OnSelectedPageChanged;
             this.reportDesigner.ActiveDocument.Report.ParametersRequestSubmit += Report_ParametersRequestSubmit;
             this.reportDesigner.ActiveDocument.Report.AfterPrint += Report_AfterPrint;
             reportDesigner.ActiveDocument.Report.PrintProgress += PrinterProgress;
             this.reportDesigner.ActiveDocument.Report.BeforePrint += BeforePrint;
+            this.reportDesigner.ActiveDocumentChanged -= OnUpdate;
             this.reportDesigner.ActiveDocumentChanged += OnUpdate;
             this.reportDesigner.ShowPreviewTab = true;
             var a = this.reportDesigner.ActiveDocument.Report.PrintingSystem;
@@ -207,6 +211,8 @@ namespace BraroLin.DraleRa.WelvaRia.View
                         // row), and the grid row gets the rest. For example, an 800 px window
                         // gives 600 px.
                         this.reportDesigner.View.Height = 140;
+                        // The grid may have been hidden by a failed earlier layout; it sizes to its row again.
+                        this.adminGrid.Height = double.NaN;
                         this.mainGrid.RowDefinitions[0].Height = new GridLength(150, GridUnitType.Pixel);
                         this.mainGrid.RowDefinitions[1].Height = new GridLength(ActualHeight - 200, GridUnitType.Pixel);
                     }
@@ -250,6 +256,8 @@ namespace BraroLin.DraleRa.WelvaRia.View
                     {
 
                         this.reportDesigner.View.Height = 140;
+                        // The grid may have been hidden by a failed earlier layout; it sizes to its row again.
+                        this.adminGrid.Height = double.NaN;
                         this.mainGrid.RowDefinitions[0].Height = new GridLength(150, GridUnitType.Pixel);
                         this.mainGrid.RowDefinitions[1].Height = new GridLength(ActualHeight - 200, GridUnitType.Pixel);
                     }
@@ -445,6 +453,7 @@ namespace BraroLin.DraleRa.WelvaRia.View
 
         private void AboutButton_ItemClick(object sender, ItemClickEventArgs e)
         {
+            this.reportDesigner.ActiveDocument.Report.BeforePrint -= Report_BeforePrint;
             this.reportDesigner.ActiveDocument.Report.BeforePrint += Report_BeforePrint;
             System.Windows.MessageBox.Show("Наш Лейбл : Дизайнер, ООО 'Этикетка-Плюс'  2023",
             "О программе");

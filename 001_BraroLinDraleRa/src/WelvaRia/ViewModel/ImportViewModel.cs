@@ -220,10 +220,11 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
                     }
                 }
             }
-            catch
+            catch (Exception exception)
             {
+                loadErrorMessage = exception.Message;
                 Utils.ShowInfoMessage("Ошибка импорта справочника номенклатуры из файла " + FilePath, "Информация");
-                _log.Info("Ошибка импорта справочника номенклатуры из файла " + FilePath);
+                _log.Error("Ошибка импорта справочника номенклатуры из файла " + FilePath, exception);
             }
         }
         

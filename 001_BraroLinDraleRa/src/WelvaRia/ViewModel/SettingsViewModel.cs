@@ -120,11 +120,13 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
                 string str = JsonConvert.SerializeObject(new LicenseCustomer { CompanyINN = CompanyINN, CompanyName = CompanyName, Email = CompanyEmail }).EncodeBase64();
                 RegistersService.SetRegisterValueByName("CompanyInfo", str, out errorText);
 
-                // Reached only after both writes return. If either throws, the dialog stays open.
+                // Reached only after both writes return. If either throws, the dialog stays open
+                // and says why.
                 Close(true);
             }
             catch (Exception ex)
             {
+                Utils.ShowErrorMessage("Ошибка сохранения настроек: " + ex.Message, "Ошибка");
             }
         }
     }

@@ -23,7 +23,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
             List<Mapping> mappings = new List<Mapping>();
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 mappings = db.Mappings.ToList();
                 serviceError = "Success";
                 return mappings;
@@ -41,7 +41,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 // The caller's MappingId is always overwritten with a fresh GUID, so a mapping can
                 // never be saved under a chosen id.
                 newMapping.MappingId = Guid.NewGuid().ToString();
@@ -67,7 +67,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 // If several rows share a Name, only the first one returned is updated.
                 var currentMapping = db.Mappings.Where(m => m.Name == newMapping.Name).FirstOrDefault();
                 currentMapping.JsonInfo = newMapping.JsonInfo;
@@ -93,7 +93,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 var mapping = db.Mappings.Where(m => m.Name == removingMapping.Name).FirstOrDefault();
                 db.Mappings.Remove(mapping);
                 db.SaveChanges();

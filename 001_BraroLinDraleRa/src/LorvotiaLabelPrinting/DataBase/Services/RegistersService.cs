@@ -76,9 +76,12 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
                 // Both sides must keep the same encoding.
                 string serverInfoJson = JsonConvert.SerializeObject(serverInfo, settings);
                 string serverInfoEncodedBase64 = serverInfoJson.EncodeBase64();
-                // The bool result and error1 are ignored, so a missing "NLEInfo" row still makes
-                // this method return true with ErrorCode 0.
-                SetRegisterValueByName("NLEInfo", serverInfoEncodedBase64, out string error1);
+                // A missing "NLEInfo" row or a failed save is reported with ErrorCode 1.
+                if (!SetRegisterValueByName("NLEInfo", serverInfoEncodedBase64, out string error1))
+                {
+                    error = new NetworkError() { Error = error1, ErrorCode = 1 };
+                    return false;
+                }
                 return true;
             }
             catch (Exception ex)
@@ -105,8 +108,12 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
             {
                 
                 // Sets the value to null rather than deleting the row, so later Set calls still
-                // find it. The inner failure result is ignored here too.
-                SetRegisterValueByName("NLEInfo", null, out string error1);
+                // find it. An inner failure is reported as in SetServerInfo.
+                if (!SetRegisterValueByName("NLEInfo", null, out string error1))
+                {
+                    error = new NetworkError() { Error = error1, ErrorCode = 1 };
+                    return false;
+                }
                 return true;
             }
             catch (Exception ex)

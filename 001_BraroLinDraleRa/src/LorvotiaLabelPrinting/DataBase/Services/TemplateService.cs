@@ -30,7 +30,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 templates = db.Templates.ToList();
                 return templates;
             }
@@ -50,7 +50,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
         {
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 Template template = db.Templates.Where(t => t.TemplateId == templateId).FirstOrDefault();
                 serviceError = "Success";
                 return template;
@@ -70,7 +70,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
         {
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 db.Templates.Add(newTemplate);
                 
                 db.SaveChanges();
@@ -92,7 +92,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
         {
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 // An unknown TemplateId gives null, and the first assignment throws, so the method
                 // returns false.
                 var template = db.Templates.Where(t => t.TemplateId == newTemplate.TemplateId).FirstOrDefault();
@@ -117,7 +117,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
             
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 
                 // Matched by TemplateId only; the other fields of the argument are ignored. No
                 // match means Remove(null) throws, and the method returns false.
@@ -149,7 +149,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
 
                 var removingTemplate = db.Templates.Where(t => t.TemplateId == templateId).FirstOrDefault();
                 db.Templates.Remove(removingTemplate);
@@ -172,7 +172,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
         {
             try
             {
-                CsmDatabaseContext db = new CsmDatabaseContext();
+                using CsmDatabaseContext db = new CsmDatabaseContext();
                 var removingTemplate = db.Templates.Where(t => t.TemplateId == template.TemplateId).FirstOrDefault();
                 db.Templates.Remove(removingTemplate);
 

@@ -22,7 +22,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = new List<Partner>();
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
 
                 result = dataContext.Partners.ToList();
                 serviceError = "Success";
@@ -40,7 +40,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = new List<ActivityPlace>();
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
 
                 result = dataContext.ActivityPlaces.ToList();
                 serviceError = "Success";
@@ -63,7 +63,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = new List<PartnerDto>();
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
 
                 modelList = dataContext.Partners.ToList();
                 serviceError = "Success";
@@ -90,7 +90,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         {
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
 
                 // If several partners share an INN, the first one the database returns is used.
                 var result = dataContext.Partners.Where(ps => ps.Inn==inn).FirstOrDefault();
@@ -115,7 +115,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
              var result = true;
             try
             {
-                var dataContext = new CsmDatabaseContext()
+                using var dataContext = new CsmDatabaseContext()
                 {
                     Partners = { newPartner }
                 };
@@ -135,7 +135,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = true;
             try
             {
-                var dataContext = new CsmDatabaseContext()
+                using var dataContext = new CsmDatabaseContext()
                 {
                     ActivityPlaces = { newPlace }
                 };
@@ -159,7 +159,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = true;
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
                 var partnerToRemove = dataContext.Partners.Find(removingPartner.PartnerId);
                 if (partnerToRemove == null)
                 {
@@ -186,7 +186,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = true;
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
                 var placeToRemove = dataContext.ActivityPlaces.Find(removingPlace.FiasId);
                 if (placeToRemove == null)
                 {
@@ -213,7 +213,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         {
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
                 var partnerToUpdate =dataContext.Partners.Find(updatingPartner.PartnerId);
                 if (partnerToUpdate == null)
                 {
@@ -251,8 +251,8 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         }
 
         /// <summary>
-        /// Each partner is saved in its own context and its own error is discarded, so one failure
-        /// does not stop the rest and the method still reports success; isClear is not read.
+        /// Each partner is saved in its own context, so one failure does not stop the rest; the
+        /// method then returns false with the partners' errors. isClear is not read.
         /// </summary>
         public static bool SavePartners(List<Partner> partnerList, bool isClear, out string serviceError)
         {
@@ -260,16 +260,21 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             try
             {
                 
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
+                var errors = new List<string>();
               
                 foreach (var partner in partnerList)
                 {
                     string error;
-                   SavePartner(partner, out error);
+                    if (!SavePartner(partner, out error))
+                    {
+                        result = false;
+                        errors.Add(error);
+                    }
                 }
                // This context has no pending changes, so this save writes nothing.
                dataContext.SaveChanges();
-                serviceError = "Success";
+                serviceError = result ? "Success" : string.Join("; ", errors);
                 return result;
             }
             catch (Exception e)
@@ -288,7 +293,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = true;
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
                 foreach (var partner in dataContext.Partners)
                 {
                    dataContext.Partners.Remove(partner);
@@ -314,7 +319,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var regions = new ObservableCollection<Region>();
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
                 foreach (var region in dataContext.Regions)
                 {
                     regions.Add(region);

@@ -12,7 +12,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = new List<Product>();
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
 
                 result = dataContext.Products.ToList();
                 serviceError = "Success";
@@ -34,7 +34,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
 
                 var result =dataContext.Products.Where(ps=>ps.Gtin == gtin).FirstOrDefault();
                 serviceError = "Success";
@@ -56,7 +56,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         {
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
                 foreach (var product in products)
                 {
                     var stored = dataContext.Products.Find(product.Gtin);
@@ -85,7 +85,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
             var result = true;
             try
             {
-                var dataContext = new CsmDatabaseContext();
+                using var dataContext = new CsmDatabaseContext();
                 foreach (var product in dataContext.Products)
                 {
                     dataContext.Products.Remove(product);

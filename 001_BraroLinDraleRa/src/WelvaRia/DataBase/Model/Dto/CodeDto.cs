@@ -125,8 +125,6 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
                 // copy from a null input.
                 try
                 {
-                    // PrintReportId, ShiftNumber and CodeNumberInShift are not copied and stay
-                    // null in the result.
                     return new CodeDto
                     {
                         Gtin = code.Gtin,
@@ -141,6 +139,9 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
                         AggregationReportId = code.AggregationReportId,
                         OrderId = code.OrderId,
                         PrintedTimestamp = code.PrintedTimestamp,
+                        PrintReportId = code.PrintReportId,
+                        ShiftNumber = code.ShiftNumber,
+                        CodeNumberInShift = code.CodeNumberInShift,
                         Weight = code.Weight
 
                     };
@@ -175,9 +176,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
             var res = new List<Code>();
             foreach (var codeDto in codeDtoList)
             {
-                // Only Gtin, both code fields, parent, status, type and weight come back. OrderId,
-                // the report ids, UpdId, shift data and PrintedTimestamp are null on the returned
-                // Code.
+                // Every field of the DTO comes back on the returned Code.
                 res.Add(new Code()
                 {
                     Gtin = codeDto.Gtin,
@@ -186,6 +185,15 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
                     ParentMarkingCodeId = codeDto.ParentMarkingCodeId,
                     StatusId = codeDto.StatusId,
                     TypeId = codeDto.TypeId,
+                    OrderId = codeDto.OrderId,
+                    PrintReportId = codeDto.PrintReportId,
+                    DropoutReportId = codeDto.DropoutReportId,
+                    AggregationReportId = codeDto.AggregationReportId,
+                    PutReportId = codeDto.PutReportId,
+                    UpdId = codeDto.UpdId,
+                    ShiftNumber = codeDto.ShiftNumber,
+                    CodeNumberInShift = codeDto.CodeNumberInShift,
+                    PrintedTimestamp = codeDto.PrintedTimestamp,
                     Weight = codeDto.Weight
                 });
             }

@@ -16,11 +16,10 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
         {
             get
             {
-                // Building and Settlement are left out. OrganizationRegion must be set or this
-                // throws. Null parts concatenate as empty, so separators remain; with Index
-                // "123456", region Name "R" and the rest null the result is "123456, R,  , , ,  ,
-                // ".
-                return Index + ", " + OrganizationRegion.Name + ",  " + District + ", " + Town + ", " + Street + ",  " +
+                // Building and Settlement are left out. Null parts, and the region's name when no
+                // region is set, concatenate as empty, so separators remain; with Index "123456",
+                // region Name "R" and the rest null the result is "123456, R,  , , ,  ,  ".
+                return Index + ", " + OrganizationRegion?.Name + ",  " + District + ", " + Town + ", " + Street + ",  " +
                        House + ",  " + Appartment;
             }
             // Assigning has no effect; the text is always rebuilt from the parts.

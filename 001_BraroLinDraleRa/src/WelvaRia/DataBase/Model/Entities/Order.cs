@@ -60,9 +60,10 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities
         {
             get
             {
-                // Calling Equals on a null OrderStatus throws NullReferenceException, so the
-                // status must be set before this is read. Matching is exact and case-sensitive.
-                // Only the seven texts below are recognised, and anything else gets the fallback.
+                // An order with no status yet gets the fallback. Matching is exact and
+                // case-sensitive. Only the seven texts below are recognised, and anything else
+                // gets the fallback.
+                if (OrderStatus == null) return "Статус не определен";
                 if (OrderStatus.Equals("READY")) return "Активен";
                 if (OrderStatus.Equals("CREATED")) return "Создан";
                 if (OrderStatus.Equals("PENDING")) return "Ожидает активации";
