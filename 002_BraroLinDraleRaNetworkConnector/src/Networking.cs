@@ -262,6 +262,10 @@ namespace BraroLin.DraleRa.NetworkConnector
 						break;
 					}
 					char token = qTokens.Dequeue();
+					if (char.IsWhiteSpace(token)) {
+						insertParameter();
+						continue;
+					}
 					if (token == '\'') {
 						insertParameter();
 						// Find the next quote, as this is a single quoted parameter

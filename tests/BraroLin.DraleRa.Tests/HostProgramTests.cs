@@ -118,10 +118,10 @@ namespace BraroLin.DraleRa.Tests
                 Assert.Contains("3.4", answer);
             }
             Assert.Equal("", Networking.ExecuteCurl(""));
-            // An apostrophe escaped inside a quoted argument reaches curl as an apostrophe.
+            // Unquoted arguments are split at spaces; an apostrophe escaped inside a quoted argument reaches curl as an apostrophe.
             string copy = Path.GetFullPath("O'Brien.txt");
             File.Delete(copy);
-            Networking.ExecuteCurl($"curl 'file://{typeof(Networking).Assembly.Location}' -o '{copy.Replace("'", "\\'")}'");
+            Networking.ExecuteCurl($"curl file://{typeof(Networking).Assembly.Location} -o '{copy.Replace("'", "\\'")}'");
             Assert.True(File.Exists(copy));
 
             // Much output on standard error, or a transfer that outlasts the timeout, still ends the call.

@@ -181,8 +181,9 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                     Directory.CreateDirectory(imageDir);
                 }
 
-                // The scripts still refer to the report by the name it had before this save.
-                string previousReportName = _designer.ActiveDocument.Report.Name;
+                // The scripts still refer to the report by the name it had before this save; a report
+                // without a name has no such references.
+                string previousReportName = string.IsNullOrEmpty(_designer.ActiveDocument.Report.Name) ? TemplateName : _designer.ActiveDocument.Report.Name;
                 _designer.ActiveDocument.Report.Bookmark = myGuid;// Присвоили временное имя
                 _designer.ActiveDocument.Report.DisplayName = TemplateName;
                 _designer.ActiveDocument.Report.Name = TemplateName;
