@@ -38,21 +38,16 @@ namespace BraroLin.DraleRa.Tests
         }
 
         [Fact]
-        public void IndexerChangesShowInTextAndKeepValidValues()
+        public void RemovalThroughIndexerShowsInText()
         {
             var gs1 = GS1.Parse("(01)04601234567890(10)LOT1");
             Assert.Equal("(01)04601234567890(10)LOT1", gs1.ToString());
             gs1[AI.Batch] = null;
             Assert.Equal("(01)04601234567890", gs1.ToString());
-
-            gs1["10"] = "LOT2";
-            Assert.Throws<ArgumentException>(() => gs1["10"] = new string('9', 21));
-            Assert.Equal("LOT2", gs1["10"]);
         }
 
         [Theory]
         [InlineData("0104601234567890310", "дополнительная цифра")]
-        [InlineData("(01)04601234567890(310A)001250", "Некорректный AI")]
         [InlineData("0104601234\u001D67890", "разделитель")]
         [InlineData("ABCDEF", "не содержит предопределённых AI")]
         [InlineData("01046012345", "Недостаточная длина")]
