@@ -63,14 +63,12 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
                 if (string.IsNullOrEmpty(provImagePath))
                     continue;
 
-                // Название провайдера берем из последной части ключа
-                string provName = subKey;
-
                 // Исключаем неверные и двойные записи
                 if (result.Any(x => x.ImagePath == provImagePath))
                     continue;
 
-                result.Add(new CryptoProvider { Name = provName, ImagePath = provImagePath });
+                // Название провайдера берем из последной части ключа
+                result.Add(new CryptoProvider { Name = subKey, ImagePath = provImagePath });
             }
             defaultProviders.Close();
 
@@ -162,17 +160,17 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
             // PIN becomes an empty password.
             string passwordArgument = string.Format("-password \"{0}\" ", certificatePin?.Replace("\"", "\\\""));
 
-            Process cryptoProprocess = new Process();
-            cryptoProprocess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            cryptoProprocess.StartInfo.CreateNoWindow = true;
-            cryptoProprocess.StartInfo.UseShellExecute = false;
-            cryptoProprocess.StartInfo.RedirectStandardError = true;
-            cryptoProprocess.StartInfo.RedirectStandardOutput = true;
+            Process cryptoProcess = new Process();
+            cryptoProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            cryptoProcess.StartInfo.CreateNoWindow = true;
+            cryptoProcess.StartInfo.UseShellExecute = false;
+            cryptoProcess.StartInfo.RedirectStandardError = true;
+            cryptoProcess.StartInfo.RedirectStandardOutput = true;
             // Вызываем csptest.exe, лежащий рядом с provImagePath
-            cryptoProprocess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(cryptoProvider.ImagePath), "csptest.exe");
+            cryptoProcess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(cryptoProvider.ImagePath), "csptest.exe");
             // "{0}" and "{4}" carry their own trailing space, so they can be empty without leaving
             // double spaces.
-            cryptoProprocess.StartInfo.Arguments = string.Format("-sfsign -sign {0}-in \"{1}\" -out \"{2}\"" +
+            cryptoProcess.StartInfo.Arguments = string.Format("-sfsign -sign {0}-in \"{1}\" -out \"{2}\"" +
                 " -my \"{3}\" {4}-base64 -add",
                 detached ? "-detached " : string.Empty,
                 tempFileIn,
@@ -180,25 +178,25 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
                 certificate.Thumbprint.Replace("\"", "\\\""),
                 passwordArgument
                 );
-            cryptoProprocess.EnableRaisingEvents = true;
+            cryptoProcess.EnableRaisingEvents = true;
 
             // The password argument is masked before logging. The Replace works because the same
             // string was inserted into Arguments.
-            _log.Debug("Вызов криптопровайдера (" + cryptoProprocess.StartInfo.FileName + ") с параметрами " + cryptoProprocess.StartInfo.Arguments.Replace(passwordArgument, "-password \"***\" "));
+            _log.Debug("Вызов криптопровайдера (" + cryptoProcess.StartInfo.FileName + ") с параметрами " + cryptoProcess.StartInfo.Arguments.Replace(passwordArgument, "-password \"***\" "));
             
-            cryptoProprocess.Start();
+            cryptoProcess.Start();
             // stdout and stderr are read while the process runs, so a full pipe cannot stall it.
-            var outTask = cryptoProprocess.StandardOutput.ReadToEndAsync();
-            var errTask = cryptoProprocess.StandardError.ReadToEndAsync();
-            cryptoProprocess.WaitForExit();
+            var outTask = cryptoProcess.StandardOutput.ReadToEndAsync();
+            var errTask = cryptoProcess.StandardError.ReadToEndAsync();
+            cryptoProcess.WaitForExit();
 
             // Signature base64 is joined into one line by stripping CRLF.
             string output = File.ReadAllText(tempFileOut)?.Replace("\r\n", "");
             File.Delete(tempFileIn);
             File.Delete(tempFileOut);
 
-            using (StreamReader outputReader = cryptoProprocess.StandardOutput)
-            using (StreamReader errReader = cryptoProprocess.StandardError)
+            using (StreamReader outputReader = cryptoProcess.StandardOutput)
+            using (StreamReader errReader = cryptoProcess.StandardError)
             {
                 string outStr = outTask.Result;
                 string errStr = errTask.Result;
@@ -208,13 +206,13 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
                     "output:\r\n" +
                     "{2}\r\n" +
                     "error:\r\n" +
-                    "{3}", cryptoProprocess.ExitCode, output, outStr, errStr));
+                    "{3}", cryptoProcess.ExitCode, output, outStr, errStr));
             }
 
             // An empty output file means the signature failed; the exit code is included in the
             // message.
             if (string.IsNullOrEmpty(output))
-                throw new Exception(string.Format("Ошибка при формировании данных криптопровайдером. Код возврата: {0}", cryptoProprocess.ExitCode));
+                throw new Exception(string.Format("Ошибка при формировании данных криптопровайдером. Код возврата: {0}", cryptoProcess.ExitCode));
 
             return output;
         }
@@ -239,39 +237,38 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
                 _log.Debug("Криптопровайдер не Крипто ПРО! Возвращаем null.");
                 return null;
             }
-            string tempFileIn = filePath;
             string tempFileOut = System.IO.Path.GetTempFileName();
             string passwordArgument = string.Format("-password \"{0}\" ", certificatePin?.Replace("\"", "\\\""));
-            Process cryptoProprocess = new Process();
-            cryptoProprocess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            cryptoProprocess.StartInfo.CreateNoWindow = true;
-            cryptoProprocess.StartInfo.UseShellExecute = false;
-            cryptoProprocess.StartInfo.RedirectStandardError = true;
-            cryptoProprocess.StartInfo.RedirectStandardOutput = true;
+            Process cryptoProcess = new Process();
+            cryptoProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            cryptoProcess.StartInfo.CreateNoWindow = true;
+            cryptoProcess.StartInfo.UseShellExecute = false;
+            cryptoProcess.StartInfo.RedirectStandardError = true;
+            cryptoProcess.StartInfo.RedirectStandardOutput = true;
             // Вызываем csptest.exe, лежащий рядом с provImagePath
-            cryptoProprocess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(cryptoProvider.ImagePath), "csptest.exe");
-            cryptoProprocess.StartInfo.Arguments = string.Format("-sfsign -sign {0}-in \"{1}\" -out \"{2}\"" +
+            cryptoProcess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(cryptoProvider.ImagePath), "csptest.exe");
+            cryptoProcess.StartInfo.Arguments = string.Format("-sfsign -sign {0}-in \"{1}\" -out \"{2}\"" +
                 " -my \"{3}\" {4}-base64 -add",
                 detached ? "-detached " : string.Empty,
-                tempFileIn,
+                filePath,
                 tempFileOut,
                 certificate.Thumbprint.Replace("\"", "\\\""),
                 passwordArgument
                 );
-            cryptoProprocess.EnableRaisingEvents = true;
+            cryptoProcess.EnableRaisingEvents = true;
 
-            _log.Debug("Вызов криптопровайдера (" + cryptoProprocess.StartInfo.FileName + ") с параметрами " + cryptoProprocess.StartInfo.Arguments.Replace(passwordArgument, "-password \"***\" "));
+            _log.Debug("Вызов криптопровайдера (" + cryptoProcess.StartInfo.FileName + ") с параметрами " + cryptoProcess.StartInfo.Arguments.Replace(passwordArgument, "-password \"***\" "));
 
-            cryptoProprocess.Start();
-            var outTask = cryptoProprocess.StandardOutput.ReadToEndAsync();
-            var errTask = cryptoProprocess.StandardError.ReadToEndAsync();
-            cryptoProprocess.WaitForExit();
+            cryptoProcess.Start();
+            var outTask = cryptoProcess.StandardOutput.ReadToEndAsync();
+            var errTask = cryptoProcess.StandardError.ReadToEndAsync();
+            cryptoProcess.WaitForExit();
 
             string output = File.ReadAllText(tempFileOut)?.Replace("\r\n", "");
             File.Delete(tempFileOut);
 
-            using (StreamReader outputReader = cryptoProprocess.StandardOutput)
-            using (StreamReader errReader = cryptoProprocess.StandardError)
+            using (StreamReader outputReader = cryptoProcess.StandardOutput)
+            using (StreamReader errReader = cryptoProcess.StandardError)
             {
                 string outStr = outTask.Result;
                 string errStr = errTask.Result;
@@ -281,11 +278,11 @@ namespace BraroLin.DraleRa.NetworkConnector.Cryptography
                     "output:\r\n" +
                     "{2}\r\n" +
                     "error:\r\n" +
-                    "{3}", cryptoProprocess.ExitCode, output, outStr, errStr));
+                    "{3}", cryptoProcess.ExitCode, output, outStr, errStr));
             }
 
             if (string.IsNullOrEmpty(output))
-                throw new Exception(string.Format("Ошибка при формировании данных криптопровайдером. Код возврата: {0}", cryptoProprocess.ExitCode));
+                throw new Exception(string.Format("Ошибка при формировании данных криптопровайдером. Код возврата: {0}", cryptoProcess.ExitCode));
 
             return output;
         }
