@@ -108,11 +108,6 @@ namespace BraroLin.DraleRa.NetworkConnector
                     return null;
                 }
 
-                // This local settings object hides the field and is never passed to
-                // DeserializeObject, so the response is read with default name matching.
-                JsonSerializerSettings _serializerSettings = new JsonSerializerSettings();
-                _serializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
-
                 // A body of "null" deserializes to null while error still says "OK", so a null
                 // result does not always mean failure.
                 return JsonConvert.DeserializeObject<NLEUser>(response.Body);
@@ -190,16 +185,14 @@ namespace BraroLin.DraleRa.NetworkConnector
                     error = tokenResponse.Error;
                     return null;
                 }
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetUserByIdRequest(userId), HttpHeaders);
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetUserByIdRequest(userId), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError;
                     return null;
                 }
-                JsonSerializerSettings _serializerSettings = new JsonSerializerSettings();
-                _serializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
                 NLEUser result = JsonConvert.DeserializeObject<NLEUser>(response.Body);
                 error = new NetworkError
                 {
@@ -234,9 +227,9 @@ namespace BraroLin.DraleRa.NetworkConnector
                     error = tokenResponse.Error;
                     return null;
                 }
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetAllTemplatesRequest(), HttpHeaders);
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetAllTemplatesRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError;
@@ -247,8 +240,7 @@ namespace BraroLin.DraleRa.NetworkConnector
                     ErrorCode = 0,
                     Error = "OK"
                 };
-                List<NLETemplateDto> result = JsonConvert.DeserializeObject<List<NLETemplateDto>>(response.Body);
-                return result;
+                return JsonConvert.DeserializeObject<List<NLETemplateDto>>(response.Body);
             }
             catch (Exception ex)
             {
@@ -275,11 +267,11 @@ namespace BraroLin.DraleRa.NetworkConnector
                     error = tokenResponse.Error;
                     return null;
                 }
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
                 // The id goes in as a query parameter on the same path that AddTemplate posts to;
                 // a null id becomes an empty "?id=" value instead of throwing.
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetTemplateRequest() + "?id=" + Uri.EscapeDataString(templateId ?? string.Empty), HttpHeaders);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetTemplateRequest() + "?id=" + Uri.EscapeDataString(templateId ?? string.Empty), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError;
@@ -317,9 +309,9 @@ namespace BraroLin.DraleRa.NetworkConnector
                     error = tokenResponse.Error;
                     return null;
                 }
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetTemplatesInfoRequest(), HttpHeaders);
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetTemplatesInfoRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError;
@@ -330,8 +322,7 @@ namespace BraroLin.DraleRa.NetworkConnector
                 error = response.GlobalError;
                 // Reads the same /Template/Templates endpoint as GetAllTemplates but maps the body
                 // to TemplateInfo.
-                List<TemplateInfo> result = JsonConvert.DeserializeObject<List<TemplateInfo>>(response.Body);
-                return result;
+                return JsonConvert.DeserializeObject<List<TemplateInfo>>(response.Body);
             }
             catch (Exception ex)
             {
@@ -356,10 +347,10 @@ namespace BraroLin.DraleRa.NetworkConnector
                 // The login result is not checked here, so after a failed login the request still
                 // goes out with the old or an empty token, and the service's rejection is what
                 // gets reported.
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetLicense(), HttpHeaders);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetLicense(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError.Error;
@@ -384,15 +375,15 @@ namespace BraroLin.DraleRa.NetworkConnector
         {
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
                 // The anonymous object takes its property names from the variables; with the
                 // camelCase settings they stay printersQuantity, isDemo, startDate, expireDate and
                 // purchaseCode. The dates use Json.NET's default ISO 8601 format.
                 var jsonRequest = new { printersQuantity, isDemo, startDate, expireDate, purchaseCode };
                 string requestText = JsonConvert.SerializeObject(jsonRequest, _serializerSettings);
-                NetworkingResponse response = Networking.SendPostRequest(Requests.GetLicenseRequest(), requestText, HttpHeaders);
+                NetworkingResponse response = Networking.SendPostRequest(Requests.GetLicenseRequest(), requestText, headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError.Error;
@@ -420,12 +411,12 @@ namespace BraroLin.DraleRa.NetworkConnector
             error = "OK";
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
                 // Sent as {"info": key}; a null key is written as "info": null.
                 string requestText = JsonConvert.SerializeObject(new { info = licenseKey }, _serializerSettings);
-                NetworkingResponse response = Networking.SendPutRequest(Requests.PutLicenseRequest(), requestText, HttpHeaders);
+                NetworkingResponse response = Networking.SendPutRequest(Requests.PutLicenseRequest(), requestText, headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError.Error;
@@ -456,10 +447,10 @@ namespace BraroLin.DraleRa.NetworkConnector
             };
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendPostRequest(Requests.AddTemplateRequest(), templateJson, HttpHeaders);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendPostRequest(Requests.AddTemplateRequest(), templateJson, headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError;
@@ -489,12 +480,12 @@ namespace BraroLin.DraleRa.NetworkConnector
             };
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
                 // The PATCH goes to the same /Template/Template path as AddTemplate; the two calls
                 // differ only by HTTP verb.
-                NetworkingResponse response = Networking.SendPatchRequest(Requests.AddTemplateRequest(), templateJson, HttpHeaders);
+                NetworkingResponse response = Networking.SendPatchRequest(Requests.AddTemplateRequest(), templateJson, headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError;
@@ -520,10 +511,10 @@ namespace BraroLin.DraleRa.NetworkConnector
             error = "OK";
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendPostRequest(Requests.AddJobRequest(), jobJson, HttpHeaders);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendPostRequest(Requests.AddJobRequest(), jobJson, headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError.Error;
@@ -548,13 +539,13 @@ namespace BraroLin.DraleRa.NetworkConnector
             error = "OK";
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
                 // The status change is sent as a GET, with the job id and status number in the
                 // query string.
                 NetworkingResponse response = Networking.SendGetRequest(
-                    Requests.SetJobStatusRequest(jobId, statusId), HttpHeaders);
+                    Requests.SetJobStatusRequest(jobId, statusId), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError.Error;
@@ -579,11 +570,11 @@ namespace BraroLin.DraleRa.NetworkConnector
             error = "OK";
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
                 NetworkingResponse response = Networking.SendDeleteRequest(
-                    Requests.RemoveTemplateRequest(templateId), HttpHeaders);
+                    Requests.RemoveTemplateRequest(templateId), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError.Error;
@@ -608,11 +599,11 @@ namespace BraroLin.DraleRa.NetworkConnector
             error = "OK";
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
                 NetworkingResponse response = Networking.SendDeleteRequest(
-                    Requests.RemoveJobRequest(jobId), HttpHeaders);
+                    Requests.RemoveJobRequest(jobId), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError.Error;
@@ -639,9 +630,9 @@ namespace BraroLin.DraleRa.NetworkConnector
             error = new NetworkError { ErrorCode = 0, Error = "OK" };
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string> { { "Authorization", "Bearer " + Token } };
-                NetworkingResponse response = Networking.SendDeleteRequest(Requests.RemoveTaskRequest(taskId), HttpHeaders);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string> { { "Authorization", "Bearer " + Token } };
+                NetworkingResponse response = Networking.SendDeleteRequest(Requests.RemoveTaskRequest(taskId), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     // Copies only the code and message into a new NetworkError, so the caller does
@@ -667,11 +658,11 @@ namespace BraroLin.DraleRa.NetworkConnector
             error = "OK";
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
                 NetworkingResponse response = Networking.SendGetRequest(
-                    Requests.RepeatTaskRequest(taskId), HttpHeaders);
+                    Requests.RepeatTaskRequest(taskId), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     error = response.GlobalError.Error;
@@ -692,18 +683,14 @@ namespace BraroLin.DraleRa.NetworkConnector
         /// </summary>
         public bool Reset()
         {
-            // result is filled in on failure but never returned, so the caller only sees true or
-            // false.
-            TokenResponse result = new TokenResponse();
             try
             {
-                TokenResponse tokenResponse = Login();                
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetResetRequest(), HttpHeaders);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetResetRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
-                    result.Error = response.GlobalError;
                     return false;
                 }
                 return true;
@@ -721,16 +708,14 @@ namespace BraroLin.DraleRa.NetworkConnector
         /// </summary>
         public string GetVersion()
         {
-            TokenResponse result = new TokenResponse();
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetVersionRequest(), HttpHeaders);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetVersionRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
-                    result.Error = response.GlobalError;
                     return "";
                 }
                 ApiVersion apiVersion = JsonConvert.DeserializeObject<ApiVersion>(response.Body);
@@ -757,10 +742,10 @@ namespace BraroLin.DraleRa.NetworkConnector
                     ErrorCode = 0,
                     Error = "OK"
                 };
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetUserByIdRequest(userId), HttpHeaders);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetUserByIdRequest(userId), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
                     // Any transport failure is reported as ErrorCode 1, so the service's own code
@@ -770,8 +755,6 @@ namespace BraroLin.DraleRa.NetworkConnector
                     error.Error = response.GlobalError.Error;
                     return null;
                 }
-                JsonSerializerSettings _serializerSettings = new JsonSerializerSettings();
-                _serializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
                 return JsonConvert.DeserializeObject<NLEUser>(response.Body);
             }
             catch (Exception ex)
@@ -780,7 +763,7 @@ namespace BraroLin.DraleRa.NetworkConnector
                 error = new NetworkError()
                 {
                     ErrorCode = 2,
-                    Error = ex.Message.ToString()
+                    Error = ex.Message
                 };
                 return null;
             }
@@ -791,16 +774,14 @@ namespace BraroLin.DraleRa.NetworkConnector
         /// </summary>
         public HostInfo GetHostInfo(out string error)
         {
-            TokenResponse result = new TokenResponse();
             try
             {
-                TokenResponse tokenResponse = Login();
-                Dictionary<string, string> HttpHeaders = new Dictionary<string, string>();
-                HttpHeaders.Add("Authorization", "Bearer " + Token);
-                NetworkingResponse response = Networking.SendGetRequest(Requests.GetHostInfoRequest(), HttpHeaders);
+                Login();
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Bearer " + Token);
+                NetworkingResponse response = Networking.SendGetRequest(Requests.GetHostInfoRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
-                    result.Error = response.GlobalError;
                     // Only a fixed message is passed back; the transport's code and text are
                     // dropped from the error.
                     error = "Ошибка запроса ";
