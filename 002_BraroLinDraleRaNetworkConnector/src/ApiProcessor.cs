@@ -74,9 +74,7 @@ namespace BraroLin.DraleRa.NetworkConnector
                 {
                     Key = key
                 };
-                var settings = new JsonSerializerSettings();
-                settings.ContractResolver = new CamelCasePropertyNamesContractResolver();
-                string json = JsonConvert.SerializeObject(licenseRequest, settings);
+                string json = JsonConvert.SerializeObject(licenseRequest, _serializerSettings);
                 NetworkingResponse response = Networking.SendPostRequest(Requests.SetLicenseRequest(), json, headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
@@ -262,7 +260,7 @@ namespace BraroLin.DraleRa.NetworkConnector
                 Dictionary<string, string> headers = new Dictionary<string, string>();
                 headers.Add("Authorization", "Bearer " + Token);
 
-                var response_ = new
+                var requestBody = new
                 {
                     printersCount = printersQuantity,
                     isDemo = isDemo,
@@ -271,7 +269,7 @@ namespace BraroLin.DraleRa.NetworkConnector
                     purchaseCode = purchaseCode
                 };
 
-                string json = JsonConvert.SerializeObject(response_, _serializerSettings);
+                string json = JsonConvert.SerializeObject(requestBody, _serializerSettings);
                 var response = Networking.SendPostRequest(Requests.GetLicenseRequest(), json, headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
@@ -298,8 +296,8 @@ namespace BraroLin.DraleRa.NetworkConnector
                 Login();
                 Dictionary<string, string> headers = new Dictionary<string, string>();
                 headers.Add("Authorization", "Bearer " + Token);
-                var response_ = new { licenseKey = licenseKey };
-                string json = JsonConvert.SerializeObject(response_, _serializerSettings);
+                var requestBody = new { licenseKey = licenseKey };
+                string json = JsonConvert.SerializeObject(requestBody, _serializerSettings);
                 var response = Networking.SendPutRequest(Requests.PutLicenseRequest(), json, headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
@@ -550,7 +548,6 @@ namespace BraroLin.DraleRa.NetworkConnector
 
         public bool Reset()
         {
-            TokenResponse tokenResponse = new TokenResponse();
             try
             {
                 Login();
@@ -559,7 +556,6 @@ namespace BraroLin.DraleRa.NetworkConnector
                 var response = Networking.SendGetRequest(Requests.GetResetRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
-                    tokenResponse.Error = response.GlobalError;
                     return false;
                 }
 
@@ -574,7 +570,6 @@ namespace BraroLin.DraleRa.NetworkConnector
 
         public string GetVersion()
         {
-            TokenResponse tokenResponse = new TokenResponse();
             try
             {
                 Login();
@@ -583,7 +578,6 @@ namespace BraroLin.DraleRa.NetworkConnector
                 var response = Networking.SendGetRequest(Requests.GetVersionRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
-                    tokenResponse.Error = response.GlobalError;
                     return "";
                 }
                 ApiVersion apiVersion = JsonConvert.DeserializeObject<ApiVersion>(response.Body);
@@ -598,7 +592,6 @@ namespace BraroLin.DraleRa.NetworkConnector
 
         public HostInfo GetHostInfo(out NetworkError error)
         {
-            TokenResponse tokenResponse = new TokenResponse();
             error = new NetworkError()
             {
                 ErrorCode = 0,
@@ -612,7 +605,6 @@ namespace BraroLin.DraleRa.NetworkConnector
                 var response = Networking.SendGetRequest(Requests.GetHostInfoRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
-                    tokenResponse.Error = response.GlobalError;
                     error.Error = response.GlobalError.Error;
                     error.ErrorCode = response.GlobalError.ErrorCode;
                     return null;
@@ -630,7 +622,6 @@ namespace BraroLin.DraleRa.NetworkConnector
 
         public ObservableCollection<TaskDto> GetAllTasks(out NetworkError error)
         {
-            TokenResponse tokenResponse = new TokenResponse();
             error = new NetworkError()
             {
                 ErrorCode = 0,
@@ -644,7 +635,6 @@ namespace BraroLin.DraleRa.NetworkConnector
                 var response = Networking.SendGetRequest(Requests.GetAllTasksRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
-                    tokenResponse.Error = response.GlobalError;
                     error.Error = response.GlobalError.Error;
                     error.ErrorCode = response.GlobalError.ErrorCode;
                     return null;
@@ -662,13 +652,11 @@ namespace BraroLin.DraleRa.NetworkConnector
 
         public ObservableCollection<JobDto> GetAllJobs(out NetworkError error)
         {
-            TokenResponse tokenResponse = new TokenResponse();
             error = new NetworkError()
             {
                 ErrorCode = 0,
                 Error = "OK"
             };
-            ObservableCollection<JobDto> jobsFromServer = new ObservableCollection<JobDto>();
             try
             {
                 Login();
@@ -677,7 +665,6 @@ namespace BraroLin.DraleRa.NetworkConnector
                 var response = Networking.SendGetRequest(Requests.GetAllJobsRequest(), headers);
                 if (response.GlobalError.ErrorCode != 0)
                 {
-                    tokenResponse.Error = response.GlobalError;
                     error.Error = response.GlobalError.Error;
                     error.ErrorCode = response.GlobalError.ErrorCode;
                     return null;
