@@ -25,7 +25,6 @@ namespace BraroLin.DraleRa.NetworkConnector
             var networkingResponse = new NetworkingResponse();
             HttpWebRequest request;
             string httpHeadersString;
-            string content;
             try
             {
 	            request = (HttpWebRequest)WebRequest.Create(url);
@@ -37,15 +36,13 @@ namespace BraroLin.DraleRa.NetworkConnector
 
 	            if (httpHeaders != null)
 	            {
-		            httpHeadersString = string.Join(", ", System.Linq.Enumerable.Select(httpHeaders, h => "(" + h.Key + ")"));
+		            httpHeadersString = string.Join(", ", httpHeaders.Select(h => "(" + h.Key + ")"));
 
 		            foreach (var h in httpHeaders)
 			            request.Headers.Add(h.Key, h.Value);
 	            }
 
-	            content = requestData;
-
-	            _log.Debug($">>>Отправка {method}-запроса (адрес: {HidePasswords(url)}, заголовки: {httpHeadersString}, данные: {HidePasswords(content)})");
+	            _log.Debug($">>>Отправка {method}-запроса (адрес: {HidePasswords(url)}, заголовки: {httpHeadersString}, данные: {HidePasswords(requestData)})");
 
 	            if (!string.IsNullOrEmpty(requestData))
 	            {
@@ -58,8 +55,7 @@ namespace BraroLin.DraleRa.NetworkConnector
 		            networkingResponse.Body = streamReader.ReadToEnd();
 		            networkingResponse.GlobalError = new NetworkError { ErrorCode = 0, Error = "OK" };
 
-		            var strResult = networkingResponse.Body;
-		            _log.Debug($"<<<Ответ на {method}-запрос: {strResult}");
+		            _log.Debug($"<<<Ответ на {method}-запрос: {networkingResponse.Body}");
 
 		            return networkingResponse;
 	            }
@@ -123,9 +119,7 @@ namespace BraroLin.DraleRa.NetworkConnector
                         request.Headers.Add(h.Key, h.Value);
                 }
 
-                var content = requestData;
-
-                _log.Debug($">>>Отправка {method}-запроса (адрес: {HidePasswords(url)}, заголовки: {httpHeadersString}, данные: {HidePasswords(content)})");
+                _log.Debug($">>>Отправка {method}-запроса (адрес: {HidePasswords(url)}, заголовки: {httpHeadersString}, данные: {HidePasswords(requestData)})");
 
                 if (!string.IsNullOrEmpty(requestData))
                 {
@@ -210,7 +204,7 @@ namespace BraroLin.DraleRa.NetworkConnector
 
 		internal static string GetApiUrl(string baseUrl, string relativeUrl)
 		{
-			return new Uri(new Uri(baseUrl), relativeUrl)?.ToString();
+			return new Uri(new Uri(baseUrl), relativeUrl).ToString();
 		}
 
 		public static string ExecuteCurl(string curlCommand, int timeoutInSeconds = 60) {
@@ -241,7 +235,7 @@ namespace BraroLin.DraleRa.NetworkConnector
 				// Curl commands are whitespace separated arguments
 				// Each argument can be a single word, or a quoted argument, which may contain escaped quotes.
 				// This code will parse these commands into arguments, process the quotes and add them to the parameters list
-				// Step 1: Split the curl command into tokens
+				// Split the curl command into tokens
 				Queue<char> qTokens = new Queue<char>();
 				foreach (char ch in curlCommand.ToCharArray()) {
 					qTokens.Enqueue(ch);
@@ -367,8 +361,7 @@ namespace BraroLin.DraleRa.NetworkConnector
 				if (!process.WaitForExit(timeoutInSeconds * 1000)) {
 					process.Kill();
 				}
-				string result = output.Result;
-				return result;
+				return output.Result;
 			}
 		}
 	}

@@ -106,7 +106,7 @@ namespace BraroLin.DraleRa.NetworkConnector.Util
                 // An element read without a known AI has no code and is skipped.
                 if ("01".Equals(el.AICode) | "21".Equals(el.AICode))
                 {
-                    ret += el.AICode.ToString() + el.Value.ToString();
+                    ret += el.AICode + el.Value;
                 }
             }
             return ret;
