@@ -37,8 +37,6 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
 
         public static bool SaveMapping(Mapping newMapping, out string serviceError)
         {
-            bool result = true;
-
             try
             {
                 using CsmDatabaseContext db = new CsmDatabaseContext();
@@ -48,7 +46,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
                 db.Mappings.Add(newMapping);
                 db.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch (Exception ex)
             {
@@ -63,8 +61,6 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
         /// </summary>
         public static bool UpdateMapping(MappingDto newMapping, out string serviceError)
         {
-            bool result = true;
-
             try
             {
                 using CsmDatabaseContext db = new CsmDatabaseContext();
@@ -73,7 +69,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
                 currentMapping.JsonInfo = newMapping.JsonInfo;
                 db.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch(Exception ex)
             {
@@ -89,8 +85,6 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
         /// </summary>
         public static bool RemoveMapping(MappingDto removingMapping, out string serviceError)
         {
-            bool result = true;
-
             try
             {
                 using CsmDatabaseContext db = new CsmDatabaseContext();
@@ -98,7 +92,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
                 db.Mappings.Remove(mapping);
                 db.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch(Exception ex)
             {

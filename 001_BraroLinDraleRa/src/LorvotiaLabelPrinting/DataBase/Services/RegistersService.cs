@@ -32,15 +32,10 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
                 // A missing register returns null, DecodeBase64 is called on it, and whatever that
                 // throws ends up as ErrorCode 1.
                 string serverInfo = GetRegisterValueByName("NLEInfo", out string _).DecodeBase64();
-                var settings = new JsonSerializerSettings
-                {
-                    ContractResolver = new CamelCasePropertyNamesContractResolver()
-                };
 
                 // Property names are matched case-insensitively, so the camel-case JSON written by
-                // SetServerInfo maps back without using the settings object.
-                NLEServerInfo NLEInfo = JsonConvert.DeserializeObject<NLEServerInfo>(serverInfo);
-                return NLEInfo;
+                // SetServerInfo maps back without camel-case settings.
+                return JsonConvert.DeserializeObject<NLEServerInfo>(serverInfo);
             }
             catch (Exception ex)
             {
@@ -77,9 +72,9 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
                 string serverInfoJson = JsonConvert.SerializeObject(serverInfo, settings);
                 string serverInfoEncodedBase64 = serverInfoJson.EncodeBase64();
                 // A missing "NLEInfo" row or a failed save is reported with ErrorCode 1.
-                if (!SetRegisterValueByName("NLEInfo", serverInfoEncodedBase64, out string error1))
+                if (!SetRegisterValueByName("NLEInfo", serverInfoEncodedBase64, out string registerError))
                 {
-                    error = new NetworkError() { Error = error1, ErrorCode = 1 };
+                    error = new NetworkError() { Error = registerError, ErrorCode = 1 };
                     return false;
                 }
                 return true;
@@ -109,9 +104,9 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
                 
                 // Sets the value to null rather than deleting the row, so later Set calls still
                 // find it. An inner failure is reported as in SetServerInfo.
-                if (!SetRegisterValueByName("NLEInfo", null, out string error1))
+                if (!SetRegisterValueByName("NLEInfo", null, out string registerError))
                 {
-                    error = new NetworkError() { Error = error1, ErrorCode = 1 };
+                    error = new NetworkError() { Error = registerError, ErrorCode = 1 };
                     return false;
                 }
                 return true;

@@ -112,7 +112,6 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         /// </summary>
         public static  bool SavePartner(Partner newPartner, out string serviceError)
         {
-             var result = true;
             try
             {
                 using var dataContext = new CsmDatabaseContext()
@@ -121,7 +120,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                 };
                 dataContext.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch (Exception e)
             {
@@ -132,7 +131,6 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         
         public static  bool SavePlace(ActivityPlace newPlace, out string serviceError)
         {
-            var result = true;
             try
             {
                 using var dataContext = new CsmDatabaseContext()
@@ -141,7 +139,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                 };
                 dataContext.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch (Exception e)
             {
@@ -156,7 +154,6 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         /// </summary>
         public static bool RemovePartner(PartnerDto removingPartner,out string serviceError)
         {
-            var result = true;
             try
             {
                 using var dataContext = new CsmDatabaseContext();
@@ -169,7 +166,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                 dataContext.Partners.Remove(partnerToRemove);
                 dataContext.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch (Exception e)
             {
@@ -183,7 +180,6 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         /// </summary>
         public static bool RemovePlace(ActivityPlace removingPlace,out string serviceError)
         {
-            var result = true;
             try
             {
                 using var dataContext = new CsmDatabaseContext();
@@ -196,7 +192,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                 dataContext.ActivityPlaces.Remove(placeToRemove);
                 dataContext.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch (Exception e)
             {
@@ -290,7 +286,6 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         /// </summary>
         public static bool ClearPartners( out string serviceError)
         {
-            var result = true;
             try
             {
                 using var dataContext = new CsmDatabaseContext();
@@ -300,7 +295,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                 }
                 dataContext.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch (Exception e)
             {

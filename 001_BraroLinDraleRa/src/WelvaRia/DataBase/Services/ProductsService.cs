@@ -82,7 +82,6 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
         /// </summary>
         public static bool ClearProducts(out string serviceError)
         {
-            var result = true;
             try
             {
                 using var dataContext = new CsmDatabaseContext();
@@ -92,7 +91,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                 }
                 dataContext.SaveChanges();
                 serviceError = "Success";
-                return result;
+                return true;
             }
             catch (Exception e)
             {
