@@ -104,11 +104,11 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
 
             // The connection used from here on comes from the stored registers. IsConnected is set
             // to true only after Login below returns error code 0.
-            _serverInfo = RegistersService.GetServerInfo(out NetworkError err1);
-            OpenTemplateCommand = new BraroLin.DraleRa.WelvaRia.Util.DelegateCommand(this.OnOpenTemplate);
-            RemoveTemplateCommand = new BraroLin.DraleRa.WelvaRia.Util.DelegateCommand(this.OnRemoveTemplate);
-            CloseCommand = new BraroLin.DraleRa.WelvaRia.Util.DelegateCommand(this.OnClose);
-            ChangeTemplateCommand = new BraroLin.DraleRa.WelvaRia.Util.DelegateCommand(this.OnChangeTemplate);
+            _serverInfo = RegistersService.GetServerInfo(out _);
+            OpenTemplateCommand = new DelegateCommand(this.OnOpenTemplate);
+            RemoveTemplateCommand = new DelegateCommand(this.OnRemoveTemplate);
+            CloseCommand = new DelegateCommand(this.OnClose);
+            ChangeTemplateCommand = new DelegateCommand(this.OnChangeTemplate);
             CurrentPreview = "C:\\ProgramData\\Dorromex\\LorvotiaLabel\\main_logo.png";
             OnChangeTemplate();
             try
@@ -153,13 +153,13 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
 
         }
 
-        public BraroLin.DraleRa.WelvaRia.Util.DelegateCommand OpenTemplateCommand { get; set; }
+        public DelegateCommand OpenTemplateCommand { get; set; }
 
-        public BraroLin.DraleRa.WelvaRia.Util.DelegateCommand RemoveTemplateCommand { get; set; }
+        public DelegateCommand RemoveTemplateCommand { get; set; }
 
-        public BraroLin.DraleRa.WelvaRia.Util.DelegateCommand CloseCommand { get; set; }
+        public DelegateCommand CloseCommand { get; set; }
 
-        public BraroLin.DraleRa.WelvaRia.Util.DelegateCommand ChangeTemplateCommand { get; set; }
+        public DelegateCommand ChangeTemplateCommand { get; set; }
 
         /// <summary>
         /// Writes the selected template to a .repx file, stamps it with its name and id, and opens
@@ -254,12 +254,12 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 // else the local database. Reloading afterwards moves the selection to the first
                 // remaining template.
                 string removeError = null;
-                NetworkError error2 = null;
+                NetworkError storeError = null;
                 bool removed = IsLocalMode
-                    ? TemplateService.RemoveTemplateById(SelectedOpenTemplate.TemplateId, out error2)
+                    ? TemplateService.RemoveTemplateById(SelectedOpenTemplate.TemplateId, out storeError)
                     : _apiProcessor.RemoveTemplate(SelectedOpenTemplate.TemplateId, out removeError);
                 if (!removed)
-                    Utils.ShowErrorMessage("Ошибка удаления шаблона! " + (removeError ?? error2.Error), "Ошибка");
+                    Utils.ShowErrorMessage("Ошибка удаления шаблона! " + (removeError ?? storeError.Error), "Ошибка");
 
                 LoadOpenTemplates();
                 
@@ -282,9 +282,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
             {
                 var w = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
                 var image = DevExpress.Mvvm.UI.LayoutTreeHelper.GetVisualChildren(w).OfType<Image>().FirstOrDefault();
-                var error2 = new NetworkError();
-                string temp;
-                temp = PreviewJsonData(out error2);
+                PreviewJsonData(out _);
             }
             catch (Exception)
             {
@@ -394,7 +392,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
         /// </summary>
         private static Template FromDto(NLETemplateDto dto)
         {
-            var result = new Template
+            return new Template
             {
                 TemplateId = dto.TemplateId,
                 TemplateBody = dto.TemplateBody,
@@ -404,7 +402,6 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 TemplateTypeName = dto.TemplateTypeName
                 
             };
-            return result;
         }
 
         /// <summary>
@@ -421,7 +418,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 if (_serverInfo != null && _serverInfo.IsConnected)
                 {
                    
-                    foreach (var template in _apiProcessor.GetAllTemplates(out NetworkError error))
+                    foreach (var template in _apiProcessor.GetAllTemplates(out _))
                     {
                        
                         this.OpenTemplates.Add(FromDto(template));
@@ -429,7 +426,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 }
                 else
                 {
-                    foreach (var template in TemplateService.GetTemplates(out NetworkError err2))
+                    foreach (var template in TemplateService.GetTemplates(out _))
                     {
                         this.OpenTemplates.Add(template);
                     }                   

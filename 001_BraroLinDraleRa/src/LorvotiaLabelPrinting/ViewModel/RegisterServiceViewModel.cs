@@ -59,8 +59,8 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
             _serializerSettings = new Newtonsoft.Json.JsonSerializerSettings();
             _serializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
 
-            RegisterServiceCommand = new BraroLin.DraleRa.WelvaRia.Util.DelegateCommand(this.OnRegisterService);
-            CancelRegistrationCommand = new BraroLin.DraleRa.WelvaRia.Util.DelegateCommand(this.OnCancelRegistration);
+            RegisterServiceCommand = new DelegateCommand(this.OnRegisterService);
+            CancelRegistrationCommand = new DelegateCommand(this.OnCancelRegistration);
             // Default port. It is kept as text and passed on unchanged.
             ServicePort = "5000";
         }
@@ -74,21 +74,17 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
             {
                 
 
-                var service_user = RegisterApiProcessor.User;
-                var service_password = RegisterApiProcessor.Password;
-                var service_host = ServiceHost.ToUpper().Contains("://")?ServiceHost:"HTTP://"+ ServiceHost;
-                var service_port = ServicePort;
-                var ClientName = System.Environment.MachineName;
+                var serviceHost = ServiceHost.ToUpper().Contains("://")?ServiceHost:"HTTP://"+ ServiceHost;
                 // The request provider must point at the new host and port before Registration is
                 // called.
-                RegisterApiProcessor.Requests = new ApiProcessor.RequestsProvider(service_host, service_port);
+                RegisterApiProcessor.Requests = new ApiProcessor.RequestsProvider(serviceHost, ServicePort);
 
                 // The service is stored locally only after the server accepts the registration.
-                if (RegisterApiProcessor.Registration(service_user, service_password,  ClientName, out string message))
+                if (RegisterApiProcessor.Registration(RegisterApiProcessor.User, RegisterApiProcessor.Password, Environment.MachineName, out string message))
                 {
-                    Utils.ShowInfoMessage("Сервис " + service_host + ":" + service_port + " успешно зарегистрирован", "Регистрация");
+                    Utils.ShowInfoMessage("Сервис " + serviceHost + ":" + ServicePort + " успешно зарегистрирован", "Регистрация");
 
-                    if (!ApiServicesService.AddService(service_host, service_port, out message))
+                    if (!ApiServicesService.AddService(serviceHost, ServicePort, out message))
                         Utils.ShowErrorMessage("Ошибка сохранения сервиса: " + message, "Регистрация");
 
                 } else

@@ -173,8 +173,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
 
                 // This one GUID becomes the report bookmark, the stored TemplateId and the
                 // ActiveTemplateId register value.
-                string myGuid;
-                myGuid = Guid.NewGuid().ToString();
+                string templateId = Guid.NewGuid().ToString();
                 const string imageDir = @"c:\ProgramData\dorromex\NLPrintService\previews";
                 if (!Directory.Exists(imageDir))
                 {
@@ -184,7 +183,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 // The scripts still refer to the report by the name it had before this save; a report
                 // without a name has no such references.
                 string previousReportName = string.IsNullOrEmpty(_designer.ActiveDocument.Report.Name) ? TemplateName : _designer.ActiveDocument.Report.Name;
-                _designer.ActiveDocument.Report.Bookmark = myGuid;// Присвоили временное имя
+                _designer.ActiveDocument.Report.Bookmark = templateId;// Присвоили временное имя
                 _designer.ActiveDocument.Report.DisplayName = TemplateName;
                 _designer.ActiveDocument.Report.Name = TemplateName;
 
@@ -237,18 +236,17 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                 int templateType = 0; // 0 - none 1 - excel 2 - json 3 - sql
                 if (_designer.ActiveDocument.Report.DataSource != null)
                 {
-                    _designer.ActiveDocument.Report.DataSource.GetType();
                     // The checks run in order and the last match wins. A data source of none of
                     // these three types keeps type 0.
-                    if (_designer.ActiveDocument.Report.DataSource as DevExpress.DataAccess.Json.JsonDataSource != null)
+                    if (_designer.ActiveDocument.Report.DataSource is DevExpress.DataAccess.Json.JsonDataSource)
                     {
                         templateType = 2;
                     }
-                    if (_designer.ActiveDocument.Report.DataSource as DevExpress.DataAccess.Excel.ExcelDataSource != null)
+                    if (_designer.ActiveDocument.Report.DataSource is DevExpress.DataAccess.Excel.ExcelDataSource)
                     {
                         templateType = 1;
                     }
-                    if (_designer.ActiveDocument.Report.DataSource as DevExpress.DataAccess.Sql.SqlDataSource != null)
+                    if (_designer.ActiveDocument.Report.DataSource is DevExpress.DataAccess.Sql.SqlDataSource)
                     {
                         templateType = 3;
                     }
@@ -270,13 +268,13 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                     TemplateService.AddTemplate(new Template
                     {
                         TemplateName = TemplateName,
-                        TemplateId = myGuid,
+                        TemplateId = templateId,
                         TemplateBody = templateBase64,
                         TemplateType = templateType,
                         Preview = previewImage
-                    }, out var g);
+                    }, out _);
 
-                    RegistersService.SetRegisterValueByName("ActiveTemplateId", myGuid, out var gg);
+                    RegistersService.SetRegisterValueByName("ActiveTemplateId", templateId, out _);
                     Utils.ShowInfoMessage("Шаблон " + TemplateName + " сохранен ", "Информация");
                 }
                 else
@@ -285,7 +283,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                     var processor = new NLEApiProcessor(ServerInfo.User, ServerInfo.Password, ServerInfo.ServerAddress);
                     NLETemplateDto template = new NLETemplateDto();
                     template.TemplateName = TemplateName;
-                    template.TemplateId = myGuid;
+                    template.TemplateId = templateId;
                     template.TemplateBody = templateBase64;
                     template.TemplateType = templateType;
                     template.Preview = previewImage;
@@ -293,8 +291,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
 
                     // With camel-case names, TemplateName is serialized as "templateName" and
                     // TemplateId as "templateId".
-                    var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
-                    var jsonInputDto = JsonConvert.SerializeObject(template, settings);
+                    var jsonInputDto = JsonConvert.SerializeObject(template, _serializerSettings);
                     _log.Info("Prepear request OK!");
 
                     processor.AddTemplate(jsonInputDto, out NetworkError error);
@@ -306,7 +303,7 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.ViewModel
                     {
                         Utils.ShowInfoMessage("Шаблон " + TemplateName + " отправлен в хранилище.", "Информация");
                         // The active template id is set only for a template the server stored.
-                        RegistersService.SetRegisterValueByName("ActiveTemplateId", myGuid, out var gg);
+                        RegistersService.SetRegisterValueByName("ActiveTemplateId", templateId, out _);
                     }
                    
                     _designer.ActiveDocument.Report.DisplayName = TemplateName;

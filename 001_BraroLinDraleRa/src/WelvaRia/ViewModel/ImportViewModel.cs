@@ -202,10 +202,9 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
                         // file with only a header yields an empty list.
                         while (csv.Read())
                         {
-                            var record = default(T);
                             // A row that cannot be converted to T throws and ends the whole import
                             // in the catch below, and the records read so far are dropped.
-                            record = csv.GetRecord<T>();
+                            var record = csv.GetRecord<T>();
                             newNomenclatureItems.Add(record);
                         }
 

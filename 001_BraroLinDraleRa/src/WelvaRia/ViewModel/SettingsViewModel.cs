@@ -78,15 +78,13 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
                 // strings set above.
                 if (companyInfoString != null)
                 {
-                    var jsonSettings = new JsonSerializerSettings();
-                    jsonSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
                     // The stored value is Base64 text wrapping JSON. It is decoded first and then
-                    // parsed. Property names must match what line 106 writes, and both sides use
-                    // the default serializer.
-                    LicenseCustomer lc = JsonConvert.DeserializeObject<LicenseCustomer>(companyInfoString.DecodeBase64());
-                    CompanyINN = lc.CompanyINN;
-                    CompanyName = lc.CompanyName;
-                    CompanyEmail = lc.Email;
+                    // parsed. Property names must match what OnSetSettings writes, and both sides
+                    // use the default serializer.
+                    LicenseCustomer companyInfo = JsonConvert.DeserializeObject<LicenseCustomer>(companyInfoString.DecodeBase64());
+                    CompanyINN = companyInfo.CompanyINN;
+                    CompanyName = companyInfo.CompanyName;
+                    CompanyEmail = companyInfo.Email;
                 }
             }
             catch (Exception ex)
@@ -114,11 +112,9 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
                 // throws, the new server address is already stored.
                 RegistersService.SetRegisterValueByName("LicenseServer", LicenseServer, out errorText);
 
-                var jsonSettings = new JsonSerializerSettings();
-                jsonSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
                 // Stored as Base64 of JSON, holding the tax number, the name and the e-mail.
-                string str = JsonConvert.SerializeObject(new LicenseCustomer { CompanyINN = CompanyINN, CompanyName = CompanyName, Email = CompanyEmail }).EncodeBase64();
-                RegistersService.SetRegisterValueByName("CompanyInfo", str, out errorText);
+                string companyInfo = JsonConvert.SerializeObject(new LicenseCustomer { CompanyINN = CompanyINN, CompanyName = CompanyName, Email = CompanyEmail }).EncodeBase64();
+                RegistersService.SetRegisterValueByName("CompanyInfo", companyInfo, out errorText);
 
                 // Reached only after both writes return. If either throws, the dialog stays open
                 // and says why.
