@@ -14,18 +14,18 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.View
         /// Starts the system handler for the link's URI, so the page opens in the default browser
         /// instead of inside the window; Handled stops further routing.
         /// </summary>
-        private void HandleRequestNavigate(object sender, RoutedEventArgs e)
+        private void HandleSiteRequestNavigate(object sender, RoutedEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(hl.NavigateUri.ToString()));
+            Process.Start(new ProcessStartInfo(siteLink.NavigateUri.ToString()));
             e.Handled = true;
         }
 
         /// <summary>
-        /// Same as above for the second link, hl2.
+        /// Same as above for the support link.
         /// </summary>
-        private void HandleRequestNavigate2(object sender, RoutedEventArgs e)
+        private void HandleSupportRequestNavigate(object sender, RoutedEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(hl2.NavigateUri.ToString()));
+            Process.Start(new ProcessStartInfo(supportLink.NavigateUri.ToString()));
             e.Handled = true;
         }
     }

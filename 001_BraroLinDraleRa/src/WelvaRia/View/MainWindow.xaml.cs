@@ -86,8 +86,6 @@ namespace BraroLin.DraleRa.WelvaRia.View
             
             if (!string.IsNullOrEmpty(strJson))
             {
-                var serializerSettings = new JsonSerializerSettings();
-                serializerSettings.ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver();
                 apiUserModel = JsonConvert.DeserializeObject<UserModel>(strJson);
                 ApiUserModel = apiUserModel;
             }
@@ -118,7 +116,6 @@ namespace BraroLin.DraleRa.WelvaRia.View
             }
             this.reportDesigner.ShowPreviewTab = false;  
 
-            var childs = LayoutTreeHelper.GetVisualChildren(this).ToList();
             Loaded += (sender, e) => LoadAdminPanel();
         }
         /// <summary>
@@ -130,12 +127,12 @@ namespace BraroLin.DraleRa.WelvaRia.View
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
             {
                 var child = VisualTreeHelper.GetChild(parent, i);
-                var childType = child as T;
-                if (childType != null)
+                var typedChild = child as T;
+                if (typedChild != null)
                 {
                     var frameworkChild = child as FrameworkElement;
                     if (frameworkChild?.Name == name)
-                        return childType;
+                        return typedChild;
                 }
                 var foundChild = FindVisualChild<T>(child, name);
                 if (foundChild != null)
@@ -150,14 +147,12 @@ namespace BraroLin.DraleRa.WelvaRia.View
         /// </summary>
         private void OnReportChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var controls = LayoutTreeHelper.GetVisualChildren(this).OfType<RibbonControl>().ToList();
-            var temp = LayoutTreeHelper.GetVisualChildren(this.reportDesigner).OfType<RibbonControl>();
             // First() throws if the designer has no ribbon in its visual tree yet.
-            var c = temp.First<RibbonControl>();
+            var ribbon = LayoutTreeHelper.GetVisualChildren(this.reportDesigner).OfType<RibbonControl>().First();
             // The ribbon and the designer stay the same across documents, so their handlers are
             // attached once.
-            c.SelectedPageChanged -= OnSelectedPageChanged;
-            c.SelectedPageChanged += OnSelectedPageChanged;
+            ribbon.SelectedPageChanged -= OnSelectedPageChanged;
+            ribbon.SelectedPageChanged += OnSelectedPageChanged;
             this.reportDesigner.ActiveDocument.Report.ParametersRequestSubmit += Report_ParametersRequestSubmit;
             this.reportDesigner.ActiveDocument.Report.AfterPrint += Report_AfterPrint;
             reportDesigner.ActiveDocument.Report.PrintProgress += PrinterProgress;
@@ -165,8 +160,7 @@ namespace BraroLin.DraleRa.WelvaRia.View
             this.reportDesigner.ActiveDocumentChanged -= OnUpdate;
             this.reportDesigner.ActiveDocumentChanged += OnUpdate;
             this.reportDesigner.ShowPreviewTab = true;
-            var a = this.reportDesigner.ActiveDocument.Report.PrintingSystem;
-            a.StartPrint += OnStartPrint;
+            this.reportDesigner.ActiveDocument.Report.PrintingSystem.StartPrint += OnStartPrint;
             if (!LicenseService.CheckLicense(out var networkError))
             {
                 SetTextWatermark(this.reportDesigner.ActiveDocument.Report);
@@ -199,11 +193,11 @@ namespace BraroLin.DraleRa.WelvaRia.View
         {
             try
             {
-                var c = LayoutTreeHelper.GetVisualChildren(this.reportDesigner).OfType<RibbonControl>().First<RibbonControl>();
-                if (c.ActualCategories[0].ActualPages.Where(p => p.IsSelected).Count() > 0)
+                var ribbon = LayoutTreeHelper.GetVisualChildren(this.reportDesigner).OfType<RibbonControl>().First();
+                if (ribbon.ActualCategories[0].ActualPages.Where(p => p.IsSelected).Count() > 0)
                 {
                     // This caption must match the RibbonPage caption in MainWindow.xaml.
-                    if (c.ActualCategories[0].ActualPages.Where(p => p.IsSelected).FirstOrDefault().Caption.ToString()
+                    if (ribbon.ActualCategories[0].ActualPages.Where(p => p.IsSelected).FirstOrDefault().Caption.ToString()
                         == "Администрирование")
                     {
 
@@ -248,10 +242,10 @@ namespace BraroLin.DraleRa.WelvaRia.View
             {
                 NetworkError networkError;
                 LicenseService.CheckLicense(out networkError);
-                var c = LayoutTreeHelper.GetVisualChildren(this.reportDesigner).OfType<RibbonControl>().First<RibbonControl>();
-                if (c.ActualCategories[0].ActualPages.Where(p => p.IsSelected).Count() > 0)
+                var ribbon = LayoutTreeHelper.GetVisualChildren(this.reportDesigner).OfType<RibbonControl>().First();
+                if (ribbon.ActualCategories[0].ActualPages.Where(p => p.IsSelected).Count() > 0)
                 {
-                    if (c.ActualCategories[0].ActualPages.Where(p => p.IsSelected).FirstOrDefault().Caption.ToString()
+                    if (ribbon.ActualCategories[0].ActualPages.Where(p => p.IsSelected).FirstOrDefault().Caption.ToString()
                         == "Администрирование")
                     {
 
