@@ -216,7 +216,7 @@ namespace BraroLin.DraleRa.WelvaRia.ViewModel
         public DelegateCommand GetReceiptCommand { get; set; }
         #endregion
 
-        #region Cronstructor
+        #region Constructor
         /// <summary>
         /// Конструктор класса
         /// </summary>

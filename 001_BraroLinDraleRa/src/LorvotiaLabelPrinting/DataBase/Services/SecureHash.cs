@@ -18,9 +18,9 @@ namespace BraroLin.DraleRa.LorvotiaLabelPrinting.DataBase.Services
             // text hashed as UTF-8 on another side gives a different digest.
             byte[] bytes = Encoding.Unicode.GetBytes(input);
 
-            SHA256Managed hashstring = new SHA256Managed();
+            SHA256Managed sha256 = new SHA256Managed();
 
-            byte[] hash = hashstring.ComputeHash(bytes);
+            byte[] hash = sha256.ComputeHash(bytes);
             string hashString = string.Empty;
             foreach (byte x in hash)
             {

@@ -13,7 +13,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
     /// </summary>
     public class PartnerDto
     {
-        #region Propeties
+        #region Properties
         /// <summary>
         /// Уникальный номер партнера
         /// </summary>
@@ -52,7 +52,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Dto
        
         #endregion
 
-        #region Optionalal Properties
+        #region Optional Properties
         // Не обязательные параметры - для ЮНИТИ прописал, нужны или нет наверняка можно будет выяснить при создании функционала ЮНИТИ
         public string EdoId { get; set; }
 

@@ -10,7 +10,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities
     [System.ComponentModel.DataAnnotations.Schema.Table("Partners")]
     public class Partner
     {
-        #region Propeties
+        #region Properties
         /// <summary>
         /// Уникальный номер партнера
         /// </summary>
@@ -45,7 +45,7 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Model.Entities
 
         #endregion
 
-        #region Optionalal Properties
+        #region Optional Properties
         // Не обязательные параметры - для ЮНИТИ прописал, нужны или нет наверняка можно будет выяснить при создании функционала ЮНИТИ
         public string EdoId { get; set; }
 
