@@ -126,12 +126,11 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                         var registerCommand =
                             @"INSERT INTO Registers (name, value)  VALUES (""TemplatesPath"",""DxTemplates\"")";
                         dataContext.Database.ExecuteSqlCommand(registerCommand);
-                        var exePath = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-                        var exeDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments);
-                        var TemplatesPath = System.IO.Path.Combine(exeDir,
+                        var documentsDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments);
+                        var templatesPath = System.IO.Path.Combine(documentsDir,
                             @"Dorromex\LorvotiaLabel\DxTemplates");
                         string error;
-                        RegistersService.SetRegisterValueByName("TemplatesPath", TemplatesPath, out error);
+                        RegistersService.SetRegisterValueByName("TemplatesPath", templatesPath, out error);
                     }
                     catch
                     {
@@ -168,14 +167,14 @@ namespace BraroLin.DraleRa.WelvaRia.DataBase.Services
                     {
                         ContractResolver = new CamelCasePropertyNamesContractResolver()
                     };
-                    var addressJson =
+                    var userModelJson =
                         JsonConvert.SerializeObject(
                             new UserModel
                             { User = Guid.NewGuid().ToString(), Password = Guid.NewGuid().ToString() },
                             formattingSettings);
                     registerCommand =
                         "INSERT INTO Registers (name,value)  VALUES ('UserModel',@value)";
-                    dataContext.Database.ExecuteSqlCommand(registerCommand, new SQLiteParameter("@value", addressJson));
+                    dataContext.Database.ExecuteSqlCommand(registerCommand, new SQLiteParameter("@value", userModelJson));
                 }
                 catch
                 {

@@ -18,8 +18,6 @@ namespace BraroLin.DraleRa.WelvaRia.Model.Print
         {
             try
             {
-                List<ProductPropertyDto> productPropertyDtosList = new List<ProductPropertyDto>();
-
                 return GetProductPropertiesDto(product);
             }
             catch
